@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using CharacterSetup3;
+using static CharacterSetup3;
 
 public class CharacterAnimator : MonoBehaviour {
 

@@ -1,0 +1,177 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Play
+{
+    // The host program: does what the Unity player and editor do for the game's scripts. It registers
+    // the scenes built in code, opens MenuMain, runs frames and turns typed commands into input.
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            Scenes.RegisterAll();
+            EngineHost.LoadScene(Scenes.FirstScene);
+            string line;
+            while (!EngineHost.QuitRequested && (line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                {
+                    continue;
+                }
+                Console.WriteLine("> " + line);
+                try
+                {
+                    if (!Run(line))
+                    {
+                        break;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("error: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message);
+                }
+            }
+            return 0;
+        }
+
+        // Runs one command; false ends the program.
+        public static bool Run(string line)
+        {
+            string[] parts = line.Split(' ', 2);
+            string rest = parts.Length > 1 ? parts[1].Trim() : "";
+            switch (parts[0])
+            {
+                case "scene":
+                    SceneManagerLoad(rest);
+                    break;
+                case "edit":
+                    EngineHost.OpenForEdit(rest);
+                    break;
+                case "frames":
+                    EngineHost.Frames(rest.Length > 0 ? int.Parse(rest) : 1);
+                    break;
+                case "key":
+                    EngineHost.SetKey(ParseKey(rest), true);
+                    EngineHost.Frame();
+                    EngineHost.SetKey(ParseKey(rest), false);
+                    EngineHost.Frame();
+                    break;
+                case "down":
+                    EngineHost.SetKey(ParseKey(rest), true);
+                    break;
+                case "up":
+                    EngineHost.SetKey(ParseKey(rest), false);
+                    break;
+                case "axis":
+                {
+                    string[] a = rest.Split(' ');
+                    EngineHost.SetAxis(string.Join(" ", a.Take(a.Length - 1)), ParseFloat(a[a.Length - 1]));
+                    break;
+                }
+                case "mouse":
+                {
+                    string[] a = rest.Split(' ');
+                    EngineHost.SetMousePosition(new Vector3(ParseFloat(a[0]), ParseFloat(a[1]), 0));
+                    break;
+                }
+                case "click":
+                    Find<Button>(rest).onClick.Invoke();
+                    break;
+                case "select":
+                {
+                    string[] a = Split2(rest);
+                    Find<Dropdown>(a[0]).value = int.Parse(a[1]);
+                    break;
+                }
+                case "type":
+                {
+                    string[] a = Split2(rest);
+                    InputField field = Find<InputField>(a[0]);
+                    field.text = a.Length > 1 ? a[1] : "";
+                    field.onEndEdit.Invoke(field.text);
+                    break;
+                }
+                case "toggle":
+                {
+                    string[] a = Split2(rest);
+                    Find<Toggle>(a[0]).isOn = a[1] == "on";
+                    break;
+                }
+                case "slide":
+                {
+                    string[] a = Split2(rest);
+                    Find<Slider>(a[0]).value = ParseFloat(a[1]);
+                    break;
+                }
+                case "set":
+                    Inspector.Set(rest);
+                    break;
+                case "get":
+                    Console.WriteLine(Inspector.Get(rest));
+                    break;
+                case "tree":
+                    Console.Write(Inspector.Tree());
+                    break;
+                case "gui":
+                    Console.Write(Inspector.Gui());
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    Console.WriteLine("unknown command: " + parts[0]);
+                    break;
+            }
+            return true;
+        }
+
+        static void SceneManagerLoad(string name)
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene(name);
+            EngineHost.Frame();
+        }
+
+        static string[] Split2(string s)
+        {
+            int i = s.LastIndexOf(' ');
+            return i < 0 ? new[] { s } : new[] { s.Substring(0, i), s.Substring(i + 1) };
+        }
+
+        public static KeyCode ParseKey(string name)
+        {
+            if (name.Length == 1 && char.IsDigit(name[0]))
+            {
+                name = "Alpha" + name;
+            }
+            return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+        }
+
+        public static float ParseFloat(string s)
+        {
+            return float.Parse(s, CultureInfo.InvariantCulture);
+        }
+
+        public static T Find<T>(string path) where T : Component
+        {
+            GameObject go = Inspector.FindObject(path);
+            if (go == null)
+            {
+                throw new ArgumentException("no object " + path);
+            }
+            T c = go.GetComponent<T>();
+            if (c == null)
+            {
+                throw new ArgumentException(path + " has no " + typeof(T).Name);
+            }
+            return c;
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+namespace Play
+{
+    // The scenes the editor would hold, built in code from the game's own classes.
+    public static class Scenes
+    {
+        public const string FirstScene = "Sandbox";
+
+        public static void RegisterAll()
+        {
+            EngineHost.RegisterScene("Tools", Tools.Build);
+            EngineHost.RegisterScene("Sandbox", Sandbox.Build);
+        }
+
+        public static GameObject Object(string name, Transform parent = null)
+        {
+            GameObject go = new GameObject(name);
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            return go;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+// Animation set handed to a HandState; the hand states are empty in the first commit.
+public class AnimationDetails
+{
+}
