@@ -151,7 +151,7 @@ namespace Play
             throw new ArgumentException(type.Name + " has no member " + member);
         }
 
-        static object Parse(string text, Type type)
+        public static object Parse(string text, Type type)
         {
             if (text.StartsWith("@"))
             {

@@ -19,6 +19,7 @@ namespace Play
             TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
             Scenes.RegisterAll();
             EngineHost.LoadScene(Scenes.FirstScene);
+            EngineHost.Frame();
             string line;
             while (!EngineHost.QuitRequested && (line = input.ReadLine()) != null)
             {
@@ -84,32 +85,41 @@ namespace Play
                     break;
                 }
                 case "click":
-                    Find<Button>(rest).onClick.Invoke();
+                {
+                    Button button = Find<Button>(rest);
+                    EngineHost.Frame(() => button.onClick.Invoke());
                     break;
+                }
                 case "select":
                 {
                     string[] a = Split2(rest);
-                    Find<Dropdown>(a[0]).value = int.Parse(a[1]);
+                    Dropdown dropdown = Find<Dropdown>(a[0]);
+                    EngineHost.Frame(() => dropdown.value = int.Parse(a[1]));
                     break;
                 }
                 case "type":
                 {
                     string[] a = Split2(rest);
                     InputField field = Find<InputField>(a[0]);
-                    field.text = a.Length > 1 ? a[1] : "";
-                    field.onEndEdit.Invoke(field.text);
+                    EngineHost.Frame(() =>
+                    {
+                        field.text = a.Length > 1 ? a[1] : "";
+                        field.onEndEdit.Invoke(field.text);
+                    });
                     break;
                 }
                 case "toggle":
                 {
                     string[] a = Split2(rest);
-                    Find<Toggle>(a[0]).isOn = a[1] == "on";
+                    Toggle toggle = Find<Toggle>(a[0]);
+                    EngineHost.Frame(() => toggle.isOn = a[1] == "on");
                     break;
                 }
                 case "slide":
                 {
                     string[] a = Split2(rest);
-                    Find<Slider>(a[0]).value = ParseFloat(a[1]);
+                    Slider slider = Find<Slider>(a[0]);
+                    EngineHost.Frame(() => slider.value = ParseFloat(a[1]));
                     break;
                 }
                 case "set":
@@ -118,6 +128,19 @@ namespace Play
                 case "get":
                     Console.WriteLine(Inspector.Get(rest));
                     break;
+                case "unit":
+                {
+                    // unit N FIELD VALUE: writes a field of unit N's record in the unit data the GPU holds.
+                    string[] a = rest.Split(' ');
+                    Army.GPUAi[] one = new Army.GPUAi[1];
+                    Army.AllAi.GetData(one, 0, int.Parse(a[0]), 1);
+                    object record = one[0];
+                    FieldInfo field = typeof(Army.GPUAi).GetField(a[1]);
+                    field.SetValue(record, Inspector.Parse(a[2], field.FieldType));
+                    one[0] = (Army.GPUAi)record;
+                    Army.AllAi.SetData(one, 0, int.Parse(a[0]), 1);
+                    break;
+                }
                 case "tree":
                     Console.Write(Inspector.Tree());
                     break;

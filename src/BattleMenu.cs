@@ -718,7 +718,7 @@ public class BattleMenu : MonoBehaviour
                 int.Parse(UnitUiList[UnitUiList.Count - 1].Amount.text),
                 float.Parse(UnitUiList[UnitUiList.Count - 1].Space.text),
                  float.Parse(UnitUiList[UnitUiList.Count - 1].Rank.text));
-            UpdateBattleSize();
+            UpdateArmySizes = true;
         }
     }
     void UpdateBattleSize()
@@ -796,7 +796,7 @@ public class BattleMenu : MonoBehaviour
 
             
         }
-        UpdateBattleSize();
+        UpdateArmySizes = true;
 
     }
 
@@ -1151,6 +1151,7 @@ public class BattleMenu : MonoBehaviour
         SplashAmount.text = Armies[unit].SplashDamage + "";
         SplashRadius.text = Armies[unit].SplashDamageArea + "";
         Impact.text = Armies[unit].HitForce + "";
+        Accuracy.text = Armies[unit].Accuracy + "";
         ProjectileDrop.RefreshShownValue();
         if (Armies[unit].Projectile != null)
         {

@@ -397,7 +397,7 @@ public class FlyCam : MonoBehaviour {
 	    // CurDir.
 	    if (BaseInput && !DisableMove){
 	    	if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.LeftControl)){
-			    if (doubleshift){
+			    if (doubleshift && !Input.GetKey(KeyCode.LeftControl)){
 			        // The double-shift target is MoveSpeed * ShiftMult * 4; e.g. 12 * 6 * 4 = 288.
 			        curmove = Mathf.Lerp(curmove, MoveSpeed  * ShiftMult * 4f, Mathf.Min(0.999f,MoveAccel * 0.25f * TimeUsed));
 			    }
@@ -593,6 +593,10 @@ public class FlyCam : MonoBehaviour {
 			
 		    if (Input.GetKeyUp(KeyCode.Mouse1)){
 		    	//Check order to see if it is a distant order
+				RaycastHit ground;
+				if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out ground, Mathf.Infinity)) {
+					new GameObject("Target").AddComponent<Target>().transform.position = ground.point;
+				}
 
 		    	CheckOrder = true;
 				chkcount = 0;

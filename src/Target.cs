@@ -1,9 +1,9 @@
 using UnityEngine;
 
-// An order target on the map. Once NavGrid has its target list the target registers there, which
-// gives it a search slot and its order id (Team); the newest id is LatestTarg, the order that the
-// free camera publishes. It takes the team that is selected and the centre of the selection as the
-// point the formation comes from.
+// An order target on the map, placed by the free camera's right-click order. It registers with
+// NavGrid, which gives it a search slot and its order id (Team); the newest id is LatestTarg, the
+// order the camera publishes. The formation comes from the centre of the selection, for the team
+// that is selected.
 public class Target : MonoBehaviour
 {
     public static int LatestTarg;
@@ -17,17 +17,11 @@ public class Target : MonoBehaviour
     [HideInInspector] public int TargetsTeam;
     [HideInInspector] public Vector3 LastPosition;
 
-    private bool registered;
-
-    private void Update()
+    private void Start()
     {
-        if (!registered && NavGrid.TargetList != null)
-        {
-            registered = true;
-            TargetsTeam = FlyCam.currentTeamSelect;
-            LastPosition = FlyCam.SelectCenter;
-            NavGrid.AddTarget(this);
-            LatestTarg = Team;
-        }
+        TargetsTeam = FlyCam.currentTeamSelect;
+        LastPosition = FlyCam.SelectCenter;
+        NavGrid.AddTarget(this);
+        LatestTarg = Team;
     }
 }

@@ -1,26 +1,32 @@
 using UnityEngine;
 
-// On the map's terrain: publishes it as the map terrain for NavGrid's ground capture.
+// On the map's terrain: publishes it as the map terrain for NavGrid's ground capture, and bakes
+// the terrain's normals for the shaders once the capture is done.
 public class TerrainSettings : MonoBehaviour
 {
     public static Terrain MapTerrain;
+    public Texture2D TerrainNormals;
 
     private void Awake()
     {
         MapTerrain = GetComponent<Terrain>();
     }
 
-    // Called by NavGrid once its ground capture is done. The terrain normal pass renders on the GPU,
-    // which the first commit does not hold; nothing is drawn here yet.
+    // One pixel per heightmap sample, the normal's xyz mapped to 0..1.
     public void RenderTerrainNorms()
     {
-    }
-
-    private void OnDestroy()
-    {
-        if (MapTerrain == GetComponent<Terrain>())
+        TerrainData data = MapTerrain.terrainData;
+        int res = data.heightmapResolution;
+        TerrainNormals = new Texture2D(res, res);
+        for (int y = 0; y < res; y++)
         {
-            MapTerrain = null;
+            for (int x = 0; x < res; x++)
+            {
+                Vector3 n = data.GetInterpolatedNormal(x / (res - 1f), y / (res - 1f));
+                TerrainNormals.SetPixel(x, y, new Color(n.x * 0.5f + 0.5f, n.y * 0.5f + 0.5f, n.z * 0.5f + 0.5f, 1));
+            }
         }
+        TerrainNormals.Apply();
+        Shader.SetGlobalTexture("TerrainNormals", TerrainNormals);
     }
 }

@@ -2,8 +2,8 @@ using UnityEngine;
 
 // Sits on the main camera and decides possession. With PossessKey it picks the living unit nearest
 // to the view ray and publishes it through the statics (AiId is -1 while nobody is possessed);
-// ExamplePlayer builds and tears down the controlled character from them. While possessed the unit's GPU record is copied back every frame,
-// so its health and enemy distance stay current, and the free camera's own control is paused.
+// ExamplePlayer builds and tears down the controlled character from them. While possessed the
+// unit's GPU record is copied back every frame, so its health and enemy distance stay current.
 public class ThirdPersoncam : MonoBehaviour
 {
     public static bool AiPossesed;
@@ -15,44 +15,29 @@ public class ThirdPersoncam : MonoBehaviour
     public KeyCode PossessKey = KeyCode.F;
     public float PossessRange = 200f;
 
-    private FlyCam flyCam;
-    private bool wasPossessed;
     private Army.GPUAi[] readOne = new Army.GPUAi[1];
-
-    private void Start()
-    {
-        flyCam = GetComponent<FlyCam>();
-    }
 
     private void Update()
     {
         if (AiPossesed)
         {
-            if (Input.GetKeyDown(PossessKey) && wasPossessed)
+            if (Input.GetKeyDown(PossessKey))
             {
                 AiPossesed = false;
             }
-            else if (Army.AllAi != null && AiId >= 0 && AiId < Army.GlobalTotalAi)
+            else if (Army.AllAi != null && AiId >= 0 && AiId < Army.AllAi.count)
             {
                 Army.AllAi.GetData(readOne, 0, AiId, 1);
                 ControledAi = readOne[0];
             }
         }
-        else if (Input.GetKeyDown(PossessKey) && !FlyCam.Rts)
+        else
         {
-            TryPossess();
-        }
-
-        if (AiPossesed != wasPossessed)
-        {
-            wasPossessed = AiPossesed;
-            if (!AiPossesed)
+            // Possession also ends from ExamplePlayer (two seconds after death).
+            AiId = -1;
+            if (Input.GetKeyDown(PossessKey) && !FlyCam.Rts)
             {
-                AiId = -1;
-            }
-            if (flyCam)
-            {
-                flyCam.enabled = !AiPossesed;
+                TryPossess();
             }
         }
     }
@@ -60,11 +45,11 @@ public class ThirdPersoncam : MonoBehaviour
     // Picks the living unit closest to the camera's view ray, in front of it and within range.
     private void TryPossess()
     {
-        if (Army.AllAi == null || Army.GlobalTotalAi <= 0)
+        if (Army.AllAi == null)
         {
             return;
         }
-        Army.GPUAi[] all = new Army.GPUAi[Army.GlobalTotalAi];
+        Army.GPUAi[] all = new Army.GPUAi[Army.AllAi.count];
         Army.AllAi.GetData(all, 0, 0, all.Length);
         Vector3 origin = transform.position;
         Vector3 forward = transform.forward;
@@ -76,7 +61,7 @@ public class ThirdPersoncam : MonoBehaviour
             {
                 continue;
             }
-            Vector3 toUnit = new Vector3(all[i].Position.x, all[i].Height, all[i].Position.y) - origin;
+            Vector3 toUnit = UnitPosition(all[i]) - origin;
             float along = Vector3.Dot(toUnit, forward);
             if (along <= 0f || toUnit.magnitude > PossessRange)
             {
@@ -95,9 +80,21 @@ public class ThirdPersoncam : MonoBehaviour
         }
         AiId = best;
         ControledAi = all[best];
-        PossesedAiStartPosition = new Vector3(all[best].Position.x, all[best].Height, all[best].Position.y);
+        PossesedAiStartPosition = UnitPosition(all[best]);
         CpuPlayerPosition = PossesedAiStartPosition;
         AiPossesed = true;
+    }
+
+    // Height -9999 is the spawn mark: the unit has not been placed on the ground by the GPU yet, so
+    // the map terrain's height is used.
+    private static Vector3 UnitPosition(Army.GPUAi ai)
+    {
+        Vector3 position = new Vector3(ai.Position.x, ai.Height, ai.Position.y);
+        if (ai.Height == -9999 && TerrainSettings.MapTerrain)
+        {
+            position.y = TerrainSettings.MapTerrain.SampleHeight(position) + TerrainSettings.MapTerrain.transform.position.y;
+        }
+        return position;
     }
 
     private void OnDestroy()

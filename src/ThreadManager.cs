@@ -1816,14 +1816,14 @@ public class ThreadManager : MonoBehaviour
 
             int WinnerTeam = 0;
             int TeamsDead = 0;
-            // A team counts as dead when the Dead values of its armies sum to 0 or less.
+            // A team counts as dead when its armies have no troops left (units less deaths).
             // WinnerTeam ends up as the last team with a positive sum.
             for (int i = 0; i < Teams.Count; i++)
             {
                 int Remaining = 0;
                 for (int c = 0; c < Teams[i].Armies.Count; c++)
                 {                  
-                    Remaining += Teams[i].Armies[c].Dead;                 
+                    Remaining += Teams[i].Armies[c].TotalAi - Teams[i].Armies[c].Dead;                 
                 }
                 if (Remaining<=0)
                 {
@@ -1875,7 +1875,7 @@ public class ThreadManager : MonoBehaviour
                     {
                         // Totals are recomputed from the armies every GUI call, not accumulated.
                         Teams[i].TotalKills += Teams[i].Armies[c].TotalKills;
-                        Teams[i].Remaining += Teams[i].Armies[c].Dead;
+                        Teams[i].Remaining += Teams[i].Armies[c].TotalAi - Teams[i].Armies[c].Dead;
                     }
                    
                     if (!FlyCam.CinematicMode)

@@ -5,10 +5,14 @@ namespace Play
     // The scenes the editor would hold, built in code from the game's own classes.
     public static class Scenes
     {
-        public const string FirstScene = "Sandbox";
+        public const string FirstScene = "MenuMain";
 
         public static void RegisterAll()
         {
+            Prefabs.Build();
+            BattleAssets.Build();
+            EngineHost.RegisterScene("MenuMain", MenuMain.Build);
+            EngineHost.RegisterScene("DesertMap", DesertMap.Build);
             EngineHost.RegisterScene("Tools", Tools.Build);
             EngineHost.RegisterScene("Sandbox", Sandbox.Build);
         }

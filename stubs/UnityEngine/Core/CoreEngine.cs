@@ -44,6 +44,7 @@ namespace UnityEngine
         internal static int s_AssetDepth;
         internal static bool s_EditMode;
         internal static bool s_InFrame;
+        internal static Action s_Input;
         internal static bool s_NeedCompact;
         internal static int s_NextInstanceId;
         internal static string s_PendingLoad;
@@ -502,6 +503,9 @@ namespace UnityEngine
                 {
                     Pass(FixedUpdate);
                 }
+                Action input = s_Input;
+                s_Input = null;
+                input?.Invoke();
                 Pass(Update);
                 Pass(LateUpdate);
                 GUI.BeginFrame();
@@ -624,6 +628,7 @@ namespace UnityEngine
             s_Hold = 0;
             s_AssetDepth = 0;
             s_InFrame = false;
+            s_Input = null;
             for (int guard = 0; guard < 5; guard++)
             {
                 bool any = false;

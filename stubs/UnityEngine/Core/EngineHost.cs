@@ -54,6 +54,14 @@ namespace UnityEngine
             CoreEngine.RunFrame();
         }
 
+        // One frame with the host's UI input (a click, a choice) delivered just before Update, as
+        // Unity's event system does.
+        public static void Frame(Action input)
+        {
+            CoreEngine.s_Input = input;
+            CoreEngine.RunFrame();
+        }
+
         public static void Frames(int n)
         {
             for (int i = 0; i < n; i++)

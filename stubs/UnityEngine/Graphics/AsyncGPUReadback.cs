@@ -105,8 +105,13 @@ namespace UnityEngine.Rendering
             }
         }
 
+        // A request still held in a static reports done (with an error), as after a new start.
         internal static void Reset()
         {
+            foreach (var r in s_Pending)
+            {
+                r.m_State.done = r.m_State.hasError = true;
+            }
             s_Pending.Clear();
             RequestCount = 0;
         }

@@ -91,10 +91,11 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
+        // The value is kept, so options rebuilt in the same order keep their choice (as the menu's
+        // rows expect).
         public void ClearOptions()
         {
             m_Options.Clear();
-            m_Value = 0;
             RefreshShownValue();
         }
     }
