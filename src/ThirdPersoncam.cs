@@ -81,7 +81,6 @@ public class ThirdPersoncam : MonoBehaviour
         AiId = best;
         ControledAi = all[best];
         PossesedAiStartPosition = UnitPosition(all[best]);
-        CpuPlayerPosition = PossesedAiStartPosition;
         AiPossesed = true;
     }
 
@@ -97,12 +96,10 @@ public class ThirdPersoncam : MonoBehaviour
         return position;
     }
 
+    // A battle left while possessed does not start the next one possessed.
     private void OnDestroy()
     {
         AiPossesed = false;
-        ControledAi = new Army.GPUAi();
-        PossesedAiStartPosition = Vector3.zero;
         AiId = -1;
-        CpuPlayerPosition = Vector3.zero;
     }
 }

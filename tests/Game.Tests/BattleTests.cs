@@ -183,6 +183,11 @@ namespace Game.Tests
             Run("axis Mouse X 5", "frames 10", "axis Mouse X 0");
             Assert.True(cam.eulerAngles.y > yaw + 3);
 
+            // The local collision plane keeps under the camera and asks for the 8 x 8 heights around it.
+            Transform plane = Get<Transform>("Local collision");
+            Assert.Equal((cam.position.x, cam.position.z), (plane.position.x, plane.position.z));
+            Assert.Equal(8, NavGrid.navGpu.GetInt("GrabRes"));
+
             Run("key C");
             Assert.True(FlyCam.CinematicMode);
             Assert.False(Inspector.FindObject(Orders).activeSelf);

@@ -43,7 +43,9 @@ namespace Game.Tests
             ExampleCharacterController character = Player.Character;
             Assert.True(ThirdPersoncam.AiPossesed);
             Assert.Equal(0f, Vector3.Distance(new Vector3(unit.Position.x, 0, unit.Position.y), character.transform.position), 1);
-            Assert.Equal(army.CharacterMesh.EmptyPlayerAvatar.name + "(Clone)", character.GetComponentInChildren<IKTest>().name);
+            IKTest ik = character.GetComponentInChildren<IKTest>();
+            Assert.Equal(army.CharacterMesh.EmptyPlayerAvatar.name + "(Clone)", ik.name);
+            Assert.True(ik.ikActive);
             Assert.Equal("100 / 100", Get<Text>("ExamplePlayer/Canvas/Health/Text").text);
             Assert.Equal("Kills: 0", Get<Text>("ExamplePlayer/Canvas/Kills").text);
             Camera view = Player.CharacterCamera.Camera;
