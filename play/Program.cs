@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Play
@@ -82,6 +83,23 @@ namespace Play
                 {
                     string[] a = rest.Split(' ');
                     EngineHost.SetMousePosition(new Vector3(ParseFloat(a[0]), ParseFloat(a[1]), 0));
+                    break;
+                }
+                case "hover":
+                {
+                    string[] a = Split2(rest);
+                    EventTrigger trigger = Find<EventTrigger>(a[0]);
+                    EngineHost.Frame(() =>
+                    {
+                        if (a[1] == "on")
+                        {
+                            trigger.OnPointerEnter(new BaseEventData());
+                        }
+                        else
+                        {
+                            trigger.OnPointerExit(new BaseEventData());
+                        }
+                    });
                     break;
                 }
                 case "click":

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 
@@ -116,6 +117,11 @@ namespace Play
             Transform ui = Scenes.Object("OrderUI", canvas.transform).transform;
             fly.OrderMenu = Scenes.Object("OrderMenu", ui).transform;
             fly.TeamOrderMenu = Scenes.Object("TeamOrderMenu", ui).transform;
+            EventTrigger hover = ui.gameObject.AddComponent<EventTrigger>();
+            hover.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerEnter });
+            hover.triggers[0].callback.AddPersistentListener(fly, "MouseInPanel");
+            hover.triggers.Add(new EventTrigger.Entry { eventID = EventTriggerType.PointerExit });
+            hover.triggers[1].callback.AddPersistentListener(fly, "MouseOutPanel");
             fly.RtsButtons.HoldGround = Order("HoldGround", fly, "HoldGround");
             fly.RtsButtons.Defend = Order("Defend", fly, "Defend");
             fly.RtsButtons.Charge = Order("Charge", fly, "Charge");

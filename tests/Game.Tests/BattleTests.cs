@@ -218,6 +218,10 @@ namespace Game.Tests
             Assert.Equal("Units Selected: 30", Get<Text>(Orders + "OrderMenu/SelectedAmount").text);
             Assert.Equal("Average Health: 80", Get<Text>(Orders + "OrderMenu/AverageHp").text);
 
+            // Over the order panel a click does not select.
+            Run("hover BattleUI/OrderUI on", "mouse 100 100", "down Mouse0", "frames 1", "up Mouse0", "frames 1", "hover BattleUI/OrderUI off");
+            Assert.Equal(new Vector4(950, 550), ai.GetVector("boxpos"));
+            Assert.False(Get<FlyCam>("MainCamera").NoDragSelect);
             Run("click " + Orders + "OrderMenu/Charge", "click " + Orders + "OrderMenu/GotoAttack");
             Assert.Equal((2, 1), (ai.GetInt("suborder"), FlyCam.primaryOrder));
 
