@@ -104,21 +104,21 @@ namespace Play
                 }
                 case "click":
                 {
-                    Button button = Find<Button>(rest);
+                    Button button = Control<Button>(rest);
                     EngineHost.Frame(() => button.onClick.Invoke());
                     break;
                 }
                 case "select":
                 {
                     string[] a = Split2(rest);
-                    Dropdown dropdown = Find<Dropdown>(a[0]);
+                    Dropdown dropdown = Control<Dropdown>(a[0]);
                     EngineHost.Frame(() => dropdown.value = int.Parse(a[1]));
                     break;
                 }
                 case "type":
                 {
                     string[] a = Split2(rest);
-                    InputField field = Find<InputField>(a[0]);
+                    InputField field = Control<InputField>(a[0]);
                     EngineHost.Frame(() =>
                     {
                         field.text = a.Length > 1 ? a[1] : "";
@@ -129,14 +129,14 @@ namespace Play
                 case "toggle":
                 {
                     string[] a = Split2(rest);
-                    Toggle toggle = Find<Toggle>(a[0]);
+                    Toggle toggle = Control<Toggle>(a[0]);
                     EngineHost.Frame(() => toggle.isOn = a[1] == "on");
                     break;
                 }
                 case "slide":
                 {
                     string[] a = Split2(rest);
-                    Slider slider = Find<Slider>(a[0]);
+                    Slider slider = Control<Slider>(a[0]);
                     EngineHost.Frame(() => slider.value = ParseFloat(a[1]));
                     break;
                 }
@@ -157,6 +157,13 @@ namespace Play
                     field.SetValue(record, Inspector.Parse(a[2], field.FieldType));
                     one[0] = (Army.GPUAi)record;
                     Army.AllAi.SetData(one, 0, int.Parse(a[0]), 1);
+                    break;
+                }
+                case "count":
+                {
+                    // count SLOT V...: writes the counters the GPU kernels keep (Army.KillCounts) from SLOT on.
+                    int[] a = rest.Split(' ').Select(int.Parse).ToArray();
+                    Army.KillCounts.SetData(a, 1, a[0], a.Length - 1);
                     break;
                 }
                 case "tree":
@@ -198,6 +205,17 @@ namespace Play
         public static float ParseFloat(string s)
         {
             return float.Parse(s, CultureInfo.InvariantCulture);
+        }
+
+        // A control the event system can reach: on an active object and interactable.
+        static T Control<T>(string path) where T : Selectable
+        {
+            T control = Find<T>(path);
+            if (!control.gameObject.activeInHierarchy || !control.IsInteractable())
+            {
+                throw new ArgumentException(path + " is not interactable");
+            }
+            return control;
         }
 
         public static T Find<T>(string path) where T : Component

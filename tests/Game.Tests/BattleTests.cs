@@ -65,9 +65,9 @@ namespace Game.Tests
         }
 
         // What the GPU would have counted in a KillCounts slot.
-        static void Count(int slot, params int[] values)
+        void Count(int slot, params int[] values)
         {
-            Army.KillCounts.SetData(values, 0, slot, values.Length);
+            Run("count " + slot + " " + string.Join(" ", values));
         }
 
         [Fact]

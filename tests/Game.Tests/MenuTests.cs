@@ -170,7 +170,7 @@ namespace Game.Tests
         public void GraphicsPresetsDetailsFpsMusicAndGoreAreKeptAndExitQuits()
         {
             Start();
-            Run("select Canvas/Settings/Overall 1");
+            Run("click Canvas/Setup/Settings", "select Canvas/Settings/Overall 1");
             Assert.All(new[] { "Characters", "Bones", "Post", "Environment", "Shadows" }, d => Assert.Equal(1, Get<Dropdown>("Canvas/Settings/" + d).value));
             Run("select Canvas/Settings/Characters 4", "toggle Canvas/Settings/ShowFps on", "slide Canvas/Settings/MusicVol 0.3", "toggle Canvas/Setup/NoGore on");
             Assert.Equal(6, Get<Dropdown>("Canvas/Settings/Overall").value);
@@ -184,6 +184,7 @@ namespace Game.Tests
             Assert.Equal(0.3f, Get<AudioSource>("Music").volume);
             Assert.True(Get<Toggle>("Canvas/Setup/NoGore").isOn);
 
+            Start(false);
             Run("click Canvas/Title/Exit");
             Assert.True(EngineHost.QuitRequested);
         }

@@ -12,7 +12,7 @@ namespace Game.Tests
         // A battle from the menu: swordsmen (team 1) and archers (team 2), the camera over the swordsmen.
         void Battle()
         {
-            Run("scene MenuMain", "click Canvas/Title/Battle", "click Canvas/Setup/AddArmy",
+            Run("set BattleMenu.DidBattle false", "scene MenuMain", "click Canvas/Intro/Close", "click Canvas/Title/Battle", "click Canvas/Setup/AddArmy",
                 "select Canvas/Setup/Rows/Row1(Clone)/Team 1", "select Canvas/Setup/Rows/Row1(Clone)/Category 1",
                 "type Canvas/Setup/Rows/Row1/Amount 100", "type Canvas/Setup/Rows/Row1(Clone)/Amount 100",
                 "click Canvas/Setup/StartBattle", "frames 40");
