@@ -153,4 +153,3 @@ namespace Play
         }
     }
 }
-// Prefabs: complete
