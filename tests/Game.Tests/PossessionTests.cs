@@ -102,13 +102,20 @@ namespace Game.Tests
             Assert.Contains("SwordsmanAttack", Value("ExamplePlayer ExamplePlayer.Character.myAnimator.animator.m_Clip"));
             UntilAttackSound();
             ThreadManager.GpuRay ray = Assert.Single(ThreadManager.RayQue);
+            // Third person: the swing goes along the camera's flat forward and the character stays upright facing it.
+            Transform character = Player.Character.transform;
+            Vector3 look = Vector3.ProjectOnPlane(Player.CharacterCamera.transform.forward, Vector3.up).normalized;
+            Assert.True(Vector3.Distance(character.position + Vector3.up, ray.Start) < 0.1f && Vector3.Angle(look, ray.Direction) < 2);
+            Assert.True(Vector3.Angle(Vector3.up, character.up) < 2 && Vector3.Angle(look, character.forward) < 5);
             Assert.Equal(20, ray.Damage);
             Assert.Equal(0, ray.Team);
             Assert.True(ThreadManager.AllArmies[0].PlayerSplash);
             Assert.Equal("Swing (AudioClip)", Value("ExamplePlayer ExamplePlayer.attackSource.lastOneShot"));
 
-            // Over the archers, looking down.
-            Run("key F", "set MainCamera Transform.position 500,20,250", "set MainCamera FlyCam.rotation 28,0", "frames 1", "key F");
+            // Over the archers, looking down, with no spread.
+            Run("key F", "set MainCamera Transform.position 500,20,250", "set MainCamera FlyCam.rotation 28,0", "frames 1");
+            ThreadManager.AllArmies.ForEach(a => a.Accuracy = 100);
+            Run("key F");
             Army archers = ThreadManager.AllArmies[ThirdPersoncam.ControledAi.Army];
             Assert.NotNull(archers.Projectile);
             Run("down Mouse0", "frames 1", "up Mouse0");
@@ -119,6 +126,10 @@ namespace Game.Tests
             ProjectileSettings.Shot[] shot = new ProjectileSettings.Shot[1];
             archers.Projectile.ProjectilesAdd.GetData(shot);
             Assert.Equal(archers.Damage, shot[0].Damage);
+            // The shot's line meets the camera's view ray.
+            Transform view = Player.CharacterCamera.transform;
+            Vector3 normal = Vector3.Cross(shot[0].Direction, view.forward).normalized;
+            Assert.True(Mathf.Abs(Vector3.Dot(shot[0].Position - view.position, normal)) < 0.1f);
             Assert.Equal(ThirdPersoncam.AiId, shot[0].ShooterId);
             Assert.Contains("ArcherAttack", Value("ExamplePlayer ExamplePlayer.Character.myAnimator.animator.m_Clip"));
             Assert.Empty(EngineHost.Exceptions);

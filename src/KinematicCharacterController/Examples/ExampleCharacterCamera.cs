@@ -119,7 +119,7 @@ namespace KinematicCharacterController.Examples
             transform.position = currentFollowPosition - forward * distance;
 
             float ratio = CombatDistance > 0f ? Mathf.Clamp01(1f - currentDistance / CombatDistance) : (currentDistance <= 0f ? 1f : 0f);
-            character.CombatCameraUpdate(transform.position, forward, ratio);
+            character.CombatCameraUpdate(currentFollowPosition, forward, ratio);
         }
 
         // Turns the orbit with the vehicle hull, so the view keeps its heading relative to it.
