@@ -41,6 +41,11 @@ namespace Play
         // "PATH Component.member[.member]" or "Class.member[.member]" for a static member.
         public static string Get(string args)
         {
+            return Format(Value(args));
+        }
+
+        public static object Value(string args)
+        {
             string[] a = args.Split(' ');
             object owner;
             string[] chain;
@@ -50,7 +55,7 @@ namespace Play
             {
                 value = Read(value, member);
             }
-            return Format(value);
+            return value;
         }
 
         public static void Set(string args)

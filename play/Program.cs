@@ -148,15 +148,17 @@ namespace Play
                     break;
                 case "unit":
                 {
-                    // unit N FIELD VALUE: writes a field of unit N's record in the unit data the GPU holds.
+                    // unit N FIELD VALUE [BUFFER]: writes a field of unit N's record in a buffer of unit records the
+                    // GPU holds, named as `get` names a member (Army.AllAi when left out).
                     string[] a = rest.Split(' ');
+                    ComputeBuffer buffer = a.Length > 3 ? (ComputeBuffer)Inspector.Value(string.Join(" ", a.Skip(3))) : Army.AllAi;
                     Army.GPUAi[] one = new Army.GPUAi[1];
-                    Army.AllAi.GetData(one, 0, int.Parse(a[0]), 1);
+                    buffer.GetData(one, 0, int.Parse(a[0]), 1);
                     object record = one[0];
                     FieldInfo field = typeof(Army.GPUAi).GetField(a[1]);
                     field.SetValue(record, Inspector.Parse(a[2], field.FieldType));
                     one[0] = (Army.GPUAi)record;
-                    Army.AllAi.SetData(one, 0, int.Parse(a[0]), 1);
+                    buffer.SetData(one, 0, int.Parse(a[0]), 1);
                     break;
                 }
                 case "count":

@@ -1634,8 +1634,8 @@ public class Army : MonoBehaviour
                     Debug.Log("Rank distance add " + trackers);
                     trackers += Vector3.Distance(ThreadManager.AllArmies[i].transform.position, transform.position);
                     trackers += mdist;
-                    // FarthestArmies is static and only ever grows: it takes the largest span over
-                    // all enemy pairs.
+                    // FarthestArmies is static: it takes the largest span over all enemy pairs of
+                    // this battle, and ThreadManager.OnDestroy resets it for the next one.
                     FarthestArmies = Mathf.Max(FarthestArmies, trackers);
                 }
             }

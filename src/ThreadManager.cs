@@ -333,6 +333,7 @@ public class ThreadManager : MonoBehaviour
         GpuRays = null;
         BattleMenu.ArmiesToSpawn = null;
         Army.KillCountSlot = 200;
+        Army.FarthestArmies = 0;
         armydata = null;
         StartBattle = false;
         if (LocalAiBuffer!=null)

@@ -21,11 +21,14 @@ namespace Play
             tm.CrowdSmallSource = BattleAssets.Source("CrowdSmall", manage.transform, 20);
             tm.GunfightSource = BattleAssets.Source("Gunfight", manage.transform, 20);
             tm.SwordfightSource = BattleAssets.Source("Swordfight", manage.transform, 20);
+            // The water loops start when the counters ask for them.
             tm.Lake = Scenes.Object("Lake", manage.transform).AddComponent<AudioSource>();
+            tm.Lake.playOnAwake = false;
             tm.RiverSounds = new AudioSource[4];
             for (int i = 0; i < 4; i++)
             {
                 tm.RiverSounds[i] = Scenes.Object("River" + (i + 1), manage.transform).AddComponent<AudioSource>();
+                tm.RiverSounds[i].playOnAwake = false;
             }
             tm.AfterBattleSong = Art.Sound("Victory", 60);
             tm.Default = new AudioMixerGroup("Default");

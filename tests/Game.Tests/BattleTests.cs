@@ -135,6 +135,7 @@ namespace Game.Tests
         {
             Menu();
             MenuBattle(100, 100);
+            float farthest = Army.FarthestArmies;
             Run("frames 20", "key Escape");
             Assert.Contains("Label: Are you sure you want to quit to menu? Y/N", Gui());
             Run("key N");
@@ -146,8 +147,10 @@ namespace Game.Tests
             Assert.Null(BattleMenu.ArmiesToSpawn);
             Assert.Null(ThreadManager.Teams);
 
-            Run("type " + Row1 + "/Amount 50", "click Canvas/Setup/StartBattle", "frames 20");
+            // Closer armies: the span is this battle's own.
+            Run("type " + Row1 + "/Amount 50", "set Canvas/Map/Zoom/MapImage/Army1(Clone) RectTransform.anchoredPosition 250,180", "click Canvas/Setup/StartBattle", "frames 20");
             Assert.Equal("DesertMap", EngineHost.ActiveSceneName);
+            Assert.True(Army.FarthestArmies < farthest / 2);
             Assert.Equal(2, ThreadManager.Teams.Count);
             Assert.Equal(150, Army.GlobalTotalAi);
             Assert.Contains("Troops remaining: 50", Gui());
@@ -268,15 +271,15 @@ namespace Game.Tests
         {
             Battle();
             ThreadManager tm = Get<ThreadManager>("THREADMANAGE");
+            Assert.DoesNotContain(tm.RiverSounds.Append(tm.Lake), s => s.isPlaying);
             Run("key K", "frames 1");
             Assert.Contains(Inspector.Get("THREADMANAGE ThreadManager.MusicSource.clip").Split(' ')[0], tm.MusicPlaylist.Select(c => c.name));
 
-            // The first swordsman speaks (sound 0, stamped with the id the GPU was given) and 2000
-            // units talk.
-            Army.GPUAi[] local = new Army.GPUAi[1];
-            local[0].Position = new Vector2(505, 390);
-            local[0].CurrentSound = new Vector2(0, ThreadManager.CurrentSoundId);
-            ThreadManager.LocalAiBuffer.SetData(local);
+            // The first swordsman speaks (sound 0, stamped with the id the GPU was given), the
+            // second's swing carries a stale id, and 2000 units talk.
+            const string Local = " ThreadManager.LocalAiBuffer";
+            Run("unit 0 Position 505,390" + Local, "unit 0 CurrentSound 0," + ThreadManager.CurrentSoundId + Local,
+                "unit 1 CurrentSound 2," + (ThreadManager.CurrentSoundId - 1) + Local);
             Count(ThreadManager.CrowdSoundId, 2000);
             Run("frames 8");
             AudioSource voice = tm.Sources.Single(s => s.isPlaying);
@@ -314,12 +317,8 @@ namespace Game.Tests
             Battle();
             ThreadManager tm = Get<ThreadManager>("THREADMANAGE");
             Run("set THREADMANAGE ThreadManager.AiDebugging.EnableAiDebug true", "frames 1");
-            Army.GPUAi[] picked = new Army.GPUAi[2];
-            picked[0].Position = new Vector2(510, 420);
-            picked[0].Height = 2;
-            picked[1].Position = new Vector2(490, 380);
-            tm.AiDebugging.DebugBuff.SetData(picked);
-            Run("frames 1");
+            const string Picker = " THREADMANAGE ThreadManager.AiDebugging.DebugBuff";
+            Run("unit 0 Position 510,420" + Picker, "unit 0 Height 2" + Picker, "unit 1 Position 490,380" + Picker, "frames 1");
             Assert.Equal(new Vector3(510, 2, 420), tm.AiDebugging.SelectorCube.position);
             Assert.Equal(new Vector3(490, 0, 380), tm.AiDebugging.SelectedCube.position);
             Assert.Equal(new Vector2(490, 380), tm.AiDebugging.Selected.Position);
