@@ -2,8 +2,9 @@ using UnityEngine;
 
 namespace Play
 {
-    // The assets the editor holds: the compute shaders, the projectiles, and two army types (melee
-    // and ranged) whose PrefabName loads a character prefab from Resources.
+    // The assets the editor holds: the compute shaders, the projectiles, and three army types (melee,
+    // ranged, and the base of the custom units' category) whose PrefabName loads a character prefab
+    // from Resources.
     public static class Prefabs
     {
         public static Army[] Armies;
@@ -28,7 +29,8 @@ namespace Play
                 Armies = new[]
                 {
                     MakeArmy("Swordsman", "Infantry", Character("Swordsman")),
-                    MakeArmy("Archer", "Ranged", Character("Archer", true))
+                    MakeArmy("Archer", "Ranged", Character("Archer", true)),
+                    MakeArmy("Militia", "Custom", Character("Militia"))
                 };
                 Armies[0].Damage = 20;
                 Armies[0].HitForce = 2;
@@ -38,6 +40,7 @@ namespace Play
                 Armies[1].Projectile = Projectiles[0];
                 Armies[1].muzzleFlashIndexLod = 1;
                 Armies[1].SoundLibrary = 1;
+                Armies[2].Spacing = 2;
                 return 0;
             });
         }

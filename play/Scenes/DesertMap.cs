@@ -5,12 +5,13 @@ using UnityEngine.UI;
 
 namespace Play
 {
-    // DesertMap: the battle. THREADMANAGE (sounds, music, god powers), the grid on a 1000 x 1000
-    // terrain, the main camera with its order UI, night lighting, water, a liquid emitter and the
-    // selection buffer. Armies come from the menu; opened without it, two armies of its own.
+    // DesertMap: the battle. THREADMANAGE (sounds, music, god powers), the grid on a square terrain
+    // (1000 m from the origin; DunesMap builds it 2000 m from its corner), the main camera with its
+    // order UI, night lighting, water, a liquid emitter and the selection buffer. Armies come from
+    // the menu; opened without it, two armies of its own.
     public static class DesertMap
     {
-        public static void Build()
+        public static void Build(float size, Vector3 corner)
         {
             GameObject manage = Scenes.Object("THREADMANAGE");
             ThreadManager tm = manage.AddComponent<ThreadManager>();
@@ -37,7 +38,7 @@ namespace Play
 
             TerrainData data = new TerrainData();
             data.heightmapResolution = 65;
-            data.size = new Vector3(1000, 100, 1000);
+            data.size = new Vector3(size, 100, size);
             // Flat where the armies stand, a dune along the north edge.
             float[,] heights = new float[65, 65];
             for (int z = 56; z < 65; z++)
@@ -49,10 +50,13 @@ namespace Play
             }
             data.SetHeights(0, 0, heights);
             GameObject terrain = Terrain.CreateTerrainGameObject(data);
+            terrain.transform.position = corner;
             terrain.AddComponent<TerrainSettings>();
 
             GameObject grid = Scenes.Object("NavGrid");
+            grid.transform.position = corner;
             NavGrid nav = grid.AddComponent<NavGrid>();
+            nav.Size = (int)size;
             nav.NavGpu = BattleAssets.NavGpu;
             nav.LiquidPhysics = BattleAssets.LiquidPhysics;
             nav.terr = terrain.GetComponent<Terrain>();

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 namespace Play
 {
     // MenuMain: BattleMenu with its canvas (title, intro, army setup with one row, map preview, unit
-    // editor, settings), wired as the editor wires it, and a MapListing naming DesertMap.
+    // editor, settings), wired as the editor wires it, and a MapListing naming DesertMap and DunesMap.
     public static class MenuMain
     {
         static readonly string[] Levels = { "VeryLow", "Low", "Medium", "High", "VeryHigh", "Ultra" };
@@ -14,7 +14,8 @@ namespace Play
             GameObject root = Scenes.Object("Menu");
             BattleMenu menu = root.AddComponent<BattleMenu>();
             MapListing maps = root.AddComponent<MapListing>();
-            maps.Maps.Add(new MapListing.Map { MapName = "Desert", SceneName = "DesertMap", TerrainSize = 1000, TerrainCorner = Vector3.zero, MapImage = Art.Texture(64, 64, Color.yellow) });
+            maps.Maps.Add(Map("Desert", "DesertMap", 1000, Vector3.zero, Color.yellow));
+            maps.Maps.Add(Map("Dunes", "DunesMap", 2000, new Vector3(-500, 0, -500), new Color(1, 0.6f, 0.2f)));
             menu.Maps = maps;
             menu.Armies = Prefabs.Armies;
             menu.AllProjectiles.AddRange(Prefabs.Projectiles);
@@ -86,7 +87,7 @@ namespace Play
             unit.Amount = Field("Amount", row, InputField.ContentType.IntegerNumber, "1000");
             unit.Space = Field("Space", row, InputField.ContentType.DecimalNumber, "1");
             unit.Rank = Field("Rank", row, InputField.ContentType.DecimalNumber, "1");
-            foreach (Dropdown d in new[] { unit.Team, unit.Unit, unit.Orders })
+            foreach (Dropdown d in new[] { unit.Team, unit.Category, unit.Unit, unit.Orders })
             {
                 d.onValueChanged.AddPersistentListener(menu, "UpdateArmies");
             }
@@ -139,6 +140,13 @@ namespace Play
             menu.MusicVol.onValueChanged.AddPersistentListener(menu, "ChangeMusicVolume");
             Button("Close", settings, settings.gameObject, "SetActive", false);
             settings.gameObject.SetActive(false);
+        }
+
+        static MapListing.Map Map(string name, string scene, float size, Vector3 corner, Color color)
+        {
+            Texture2D image = Art.Texture(64, 64, color);
+            image.name = name;
+            return new MapListing.Map { MapName = name, SceneName = scene, TerrainSize = size, TerrainCorner = corner, MapImage = image };
         }
 
         static Transform Rect(string name, Transform parent)

@@ -12,7 +12,8 @@ namespace Play
             Prefabs.Build();
             BattleAssets.Build();
             EngineHost.RegisterScene("MenuMain", MenuMain.Build);
-            EngineHost.RegisterScene("DesertMap", DesertMap.Build);
+            EngineHost.RegisterScene("DesertMap", () => DesertMap.Build(1000, Vector3.zero));
+            EngineHost.RegisterScene("DunesMap", () => DesertMap.Build(2000, new Vector3(-500, 0, -500)));
             EngineHost.RegisterScene("Tools", Tools.Build);
             EngineHost.RegisterScene("Sandbox", Sandbox.Build);
         }

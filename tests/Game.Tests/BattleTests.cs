@@ -75,9 +75,8 @@ namespace Game.Tests
         {
             Menu();
             Run("click Canvas/Setup/Units", "select Canvas/Custom/AllUnits 1", "type Canvas/Custom/Health 500", "type Canvas/Custom/Damage 33",
-                "set Menu BattleMenu.Armies.1.BattleUnitSetting.UnitCategory Custom", "type Canvas/Custom/Name Guard", "click Canvas/Custom/Save",
-                "click Canvas/Custom/Close");
-            MenuBattle(200, 150, 1, 1);
+                "type Canvas/Custom/Name Guard", "click Canvas/Custom/Save", "click Canvas/Custom/Close");
+            MenuBattle(200, 150, 2, 1);
 
             // The loading overlay climbs while the first paths are baked, then clears.
             var shown = new System.Collections.Generic.List<int>();

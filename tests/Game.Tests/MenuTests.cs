@@ -54,12 +54,12 @@ namespace Game.Tests
             Start(false);
             Assert.True(Active("Canvas/Intro"));
             Assert.False(Active("Canvas/Setup"));
-            Assert.Equal(new[] { "Infantry", "Ranged" }, Options(Row1 + "/Category"));
+            Assert.Equal(new[] { "Infantry", "Ranged", "Custom" }, Options(Row1 + "/Category"));
             Assert.Equal(new[] { "Swordsman" }, Options(Row1 + "/Unit"));
-            Assert.Equal(new[] { "Swordsman", "Archer" }, Options("Canvas/Custom/AllUnits"));
+            Assert.Equal(new[] { "Swordsman", "Archer", "Militia" }, Options("Canvas/Custom/AllUnits"));
             Assert.Equal(new[] { "None" }, Options("Canvas/Custom/CustomUnits"));
             Assert.Equal(new[] { "Arrow", "Bullet" }, Options("Canvas/Custom/Projectile"));
-            Assert.Equal(new[] { "Desert" }, Options("Canvas/Setup/MapSelect"));
+            Assert.Equal(new[] { "Desert", "Dunes" }, Options("Canvas/Setup/MapSelect"));
 
             Run("click Canvas/Intro/Close", "click Canvas/Title/Battle", "select " + Row1 + "/Category 1", "click Canvas/Setup/AddArmy",
                 "type " + Row2 + "/Amount 300", "click Canvas/Setup/StartBattle");
@@ -95,10 +95,14 @@ namespace Game.Tests
             Assert.Equal(row2Y, Get<RectTransform>(Row3).localPosition.y, 3);
             Assert.Equal("2", Get<Text>("Canvas/Setup/ArmyCount").text);
             Assert.Equal(5000, BattleMenu.TotalBattleSize);
+
+            // The custom category's base unit stands twice as far apart.
+            Run("select " + Row1 + "/Category 2");
+            Assert.Equal(Mathf.Sqrt(1000) * 0.002f, Get<RectTransform>("Canvas/Map/Zoom/MapImage/Army1").localScale.x, 5);
         }
 
         [Fact]
-        public void TheMapPreviewShowsTheMapAndTheWheelZoomsIt()
+        public void TheMapPreviewShowsTheMapTheWheelZoomsItAndTheChosenMapIsLoaded()
         {
             Start();
             Run("select Canvas/Setup/MapSelect 0");
@@ -108,6 +112,18 @@ namespace Game.Tests
             Run("axis Mouse ScrollWheel 1", "frames 1");
             Assert.Equal(2.2f, Get<RectTransform>("Canvas/Map/Zoom").lossyScale.x, 4);
             Assert.StartsWith("<-  0.4", Get<Text>("Canvas/Map/Distance").text);
+
+            // Dunes: twice the terrain, so the rectangles halve, and its corner shifts the armies.
+            float scale = Get<RectTransform>("Canvas/Map/Zoom/MapImage/Army1").localScale.x;
+            Run("select Canvas/Setup/MapSelect 1", "frames 1");
+            Assert.Same(Get<MapListing>("Menu").Maps[1].MapImage, Get<Image>("Canvas/Map/Zoom/MapImage").sprite.texture);
+            Assert.StartsWith("<-  0.9", Get<Text>("Canvas/Map/Distance").text);
+            Assert.Equal(scale / 2, Get<RectTransform>("Canvas/Map/Zoom/MapImage/Army1").localScale.x, 5);
+            Run("click Canvas/Setup/AddArmy", "select " + Row2 + "/Team 1", "click Canvas/Setup/StartBattle");
+            Assert.Equal(new Vector3(500, 999, 100), BattleMenu.ArmiesToSpawn[0].WorldPosition);
+            Run("frames 4");
+            Assert.Equal("DunesMap", EngineHost.ActiveSceneName);
+            Assert.Equal(2000, Get<Terrain>("Terrain").terrainData.size.x);
         }
 
         [Fact]
@@ -152,8 +168,8 @@ namespace Game.Tests
             Assert.Equal(new[] { "None", "Elite" }, Options("Canvas/Custom/CustomUnits"));
             Assert.DoesNotContain("Elite", Options(Row1 + "/Unit"));
 
-            Run("set Menu BattleMenu.Armies.0.BattleUnitSetting.UnitCategory Custom", "type Canvas/Custom/Name Guard", "click Canvas/Custom/Save");
-            Assert.Equal(new[] { "Swordsman", "Elite", "Guard" }, Options(Row1 + "/Unit"));
+            Run("type Canvas/Custom/Name Guard", "click Canvas/Custom/Save", "select " + Row1 + "/Category 2");
+            Assert.Equal(new[] { "Militia", "Elite", "Guard" }, Options(Row1 + "/Unit"));
 
             Run("select Canvas/Custom/AllUnits 0", "select Canvas/Custom/CustomUnits 1");
             Assert.Equal(("Elite", "0", 1), (Get<InputField>("Canvas/Custom/Name").text, Get<InputField>("Canvas/Custom/Health").text, Get<Dropdown>("Canvas/Custom/AllUnits").value));
