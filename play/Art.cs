@@ -25,7 +25,7 @@ namespace Play
                     v.Add(n * 0.5f + a * s + b * t);
                     uv.Add(new Vector2(i & 1, i >> 1));
                 }
-                tris.AddRange(new[] { first, first + 2, first + 1, first + 1, first + 2, first + 3 });
+                tris.AddRange(new[] { first, first + 1, first + 2, first + 1, first + 3, first + 2 });
             }
             Mesh mesh = new Mesh();
             mesh.name = name;

@@ -109,7 +109,7 @@ namespace Play
                 return;
             }
             string[] parts = a[0].Split('.');
-            owner = FindType(parts[0]);
+            owner = parts.Length > 1 ? FindType(parts[0]) : null;
             if (owner == null)
             {
                 throw new ArgumentException("no object or class " + a[0]);

@@ -298,6 +298,14 @@ public class FlyCam : MonoBehaviour {
 			Army.AiCompute.SetBool("CheckSubOrder", false);
 		}
 
+		// A right-click order places one Target at the ground point, once a frame (OnGUI runs more often).
+		if (RtsControls && !NoDragSelect && Input.GetKeyUp(KeyCode.Mouse1)){
+			RaycastHit ground;
+			if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out ground, Mathf.Infinity)) {
+				new GameObject("Target").AddComponent<Target>().transform.position = ground.point;
+			}
+		}
+
 		// Order pulse: on the second frame the previous order for LatestTarg is cancelled, from
 		// the fourth frame the new order is published, and after about 11 frames CheckOrder turns
 		// off. The counter is not reset at the end; a new right-click resets it.
@@ -593,10 +601,6 @@ public class FlyCam : MonoBehaviour {
 			
 		    if (Input.GetKeyUp(KeyCode.Mouse1)){
 		    	//Check order to see if it is a distant order
-				RaycastHit ground;
-				if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out ground, Mathf.Infinity)) {
-					new GameObject("Target").AddComponent<Target>().transform.position = ground.point;
-				}
 
 		    	CheckOrder = true;
 				chkcount = 0;

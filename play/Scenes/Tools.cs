@@ -7,7 +7,7 @@ namespace Play
     {
         public static void Build()
         {
-            // bonecopy: copies the weights of a 5-vertex mesh into an 8-vertex one.
+            // bonecopy: copies the weights of a 5-vertex mesh into a 24-vertex cube.
             GameObject source = Scenes.Object("BoneSource");
             Transform[] sourceBones = { Scenes.Object("b0", source.transform).transform, Scenes.Object("b1", source.transform).transform };
             SkinnedMeshRenderer sourceSkin = source.AddComponent<SkinnedMeshRenderer>();

@@ -228,7 +228,7 @@ namespace Game.Tests
             Assert.Equal((2, 1), (ai.GetInt("suborder"), FlyCam.primaryOrder));
 
             Run("mouse 960 300", "down Mouse1", "frames 1", "up Mouse1", "frames 4");
-            Target target = Get<Target>("Target");
+            Target target = Assert.Single(NavGrid.TargetList);
             Ray ray = Get<Camera>("MainCamera").ScreenPointToRay(new Vector3(960, 300));
             Assert.Equal(0, target.transform.position.y, 3);
             // The camera still eases to its command height, so the ray has moved a little since.

@@ -508,6 +508,9 @@ namespace UnityEngine
                 input?.Invoke();
                 Pass(Update);
                 Pass(LateUpdate);
+                // OnGUI runs for the layout and again for the repaint, as in Unity; what the last pass draws is shown.
+                GUI.BeginFrame();
+                Pass(OnGUI);
                 GUI.BeginFrame();
                 Pass(OnGUI);
                 GUI.EndFrame();
