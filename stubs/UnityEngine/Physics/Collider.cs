@@ -20,17 +20,6 @@ namespace UnityEngine
             set => m_IsTrigger = value;
         }
 
-        public Bounds bounds
-        {
-            get
-            {
-                WorldAabb(transform.position, transform.rotation, out Vector3 min, out Vector3 max);
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
-
-        public Vector3 ClosestPoint(Vector3 position) => Physics.ClosestPoint(position, this, transform.position, transform.rotation);
-
         internal virtual bool IsConvex => true;
 
         internal virtual bool Below(Vector3 p, Vector3 pos) => false;

@@ -1,9 +1,9 @@
-// Plain stand-in for the Unity engine: Physics queries (rays, sphere and capsule casts, overlaps, penetration) over the scene's colliders.
+// Plain stand-in for the Unity engine: Physics queries (rays, sphere casts, capsule overlaps) over the scene's colliders.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
     public static class Physics
     {
@@ -14,19 +14,9 @@ namespace UnityEngine
         const int Default = DefaultRaycastLayers;
         const QueryTriggerInteraction Global = QueryTriggerInteraction.UseGlobal;
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
-        {
-            return Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
         {
             return Nearest(Sweep(origin, origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
-        }
-
-        public static bool Raycast(Ray ray, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
-        {
-            return Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
@@ -34,157 +24,14 @@ namespace UnityEngine
             return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         }
 
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
-        {
-            return Sweep(origin, origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
-        }
-
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
         {
             return Nearest(Sweep(origin, origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
         }
 
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
-        {
-            return Fill(Sweep(origin, origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true), results);
-        }
-
-        public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
-        {
-            return Nearest(Sweep(point1, point2, radius, direction, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
-        }
-
-        public static int CapsuleCastNonAlloc(Vector3 point1, Vector3 point2, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Inf, int layerMask = Default, QueryTriggerInteraction queryTriggerInteraction = Global)
-        {
-            return Fill(Sweep(point1, point2, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true), results);
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = Global)
-        {
-            return Overlap(position, position, radius, layerMask, queryTriggerInteraction).ToArray();
-        }
-
         public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = Global)
         {
             return Overlap(point0, point1, radius, layerMask, queryTriggerInteraction).ToArray();
-        }
-
-        public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = Global)
-        {
-            return Fill(Overlap(point0, point1, radius, layerMask, queryTriggerInteraction), results);
-        }
-
-        public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation)
-        {
-            if (collider == null || !collider.IsConvex)
-            {
-                return point;
-            }
-            var prims = new List<Prim>();
-            collider.Gather(position, rotation, point, point, prims);
-            return prims.Count > 0 ? prims[0].Closest(point) : point;
-        }
-
-        // The translation that takes colliderA (sphere or capsule, or the other way round) out of colliderB.
-        public static bool ComputePenetration(Collider colliderA, Vector3 positionA, Quaternion rotationA, Collider colliderB, Vector3 positionB, Quaternion rotationB, out Vector3 direction, out float distance)
-        {
-            direction = Vector3.zero;
-            distance = 0f;
-            if (colliderA == null || colliderB == null)
-            {
-                return false;
-            }
-            if (AsSegment(colliderA, positionA, rotationA, out Prim a))
-            {
-                return Penetrate(colliderB, positionB, rotationB, a, out direction, out distance);
-            }
-            if (AsSegment(colliderB, positionB, rotationB, out Prim b) && Penetrate(colliderA, positionA, rotationA, b, out direction, out distance))
-            {
-                direction = -direction;
-                return true;
-            }
-            return false;
-        }
-
-        static bool AsSegment(Collider c, Vector3 pos, Quaternion rot, out Prim seg)
-        {
-            seg = default;
-            if (!(c is SphereCollider) && !(c is CapsuleCollider))
-            {
-                return false;
-            }
-            var prims = new List<Prim>();
-            c.Gather(pos, rot, pos, pos, prims);
-            seg = prims[0];
-            return true;
-        }
-
-        static bool Penetrate(Collider target, Vector3 pos, Quaternion rot, Prim seg, out Vector3 direction, out float distance)
-        {
-            direction = Vector3.zero;
-            distance = 0f;
-            Vector3 p0 = seg.A, p1 = seg.B;
-            float r = seg.R;
-            Vector3 min = Vector3.Min(p0, p1) - Vector3.one * r, max = Vector3.Max(p0, p1) + Vector3.one * r;
-            var prims = new List<Prim>();
-            target.Gather(pos, rot, min, max, prims);
-            foreach (Prim prim in prims)
-            {
-                float d = prim.SegmentDistance(p0, p1, out Vector3 onSeg, out Vector3 onPrim);
-                Vector3 n;
-                float push;
-                if (prim.Kind == PrimKind.Triangle && (d <= 1e-6f || (prim.SolidBelow && Vector3.Dot(onSeg - onPrim, prim.TriNormal) < 0f)))
-                {
-                    n = prim.TriNormal;
-                    push = r - Mathf.Min(Vector3.Dot(p0 - prim.A, n), Vector3.Dot(p1 - prim.A, n));
-                }
-                else if (d > 1e-6f)
-                {
-                    n = (onSeg - onPrim) / d;
-                    push = r - d;
-                }
-                else if (prim.Kind == PrimKind.Box)
-                {
-                    n = Vector3.up;
-                    push = float.PositiveInfinity;
-                    for (int i = 0; i < 6; i++)
-                    {
-                        Vector3 local = i % 3 == 0 ? Vector3.right : i % 3 == 1 ? Vector3.up : Vector3.forward;
-                        Vector3 face = prim.Rot * (i < 3 ? local : -local);
-                        float f = prim.Half[i % 3] - Mathf.Min(Vector3.Dot(p0 - prim.A, face), Vector3.Dot(p1 - prim.A, face)) + r;
-                        if (f < push)
-                        {
-                            push = f;
-                            n = face;
-                        }
-                    }
-                }
-                else
-                {
-                    Geo.ClosestSegmentSegment(p0, p1, prim.A, prim.B, out Vector3 c1, out Vector3 c2);
-                    Vector3 v = c1 - c2;
-                    if (v.sqrMagnitude < 1e-12f)
-                    {
-                        v = Vector3.Cross(p1 - p0, prim.B - prim.A);
-                        if (v.sqrMagnitude < 1e-12f)
-                        {
-                            v = Vector3.Cross(p1 - p0 + prim.B - prim.A, Vector3.right);
-                        }
-                        if (v.sqrMagnitude < 1e-12f)
-                        {
-                            v = Vector3.up;
-                        }
-                    }
-                    n = v.normalized;
-                    push = r + prim.R - (c1 - c2).magnitude;
-                }
-                if (push > distance)
-                {
-                    distance = push;
-                    direction = n;
-                }
-            }
-            return distance > 0f;
         }
 
         static List<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
@@ -413,16 +260,6 @@ namespace UnityEngine
         {
             hit = hits.Count > 0 ? hits[0] : default;
             return hits.Count > 0;
-        }
-
-        static int Fill<T>(List<T> items, T[] results)
-        {
-            int n = Mathf.Min(items.Count, results.Length);
-            for (int i = 0; i < n; i++)
-            {
-                results[i] = items[i];
-            }
-            return n;
         }
     }
 }

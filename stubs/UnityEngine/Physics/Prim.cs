@@ -115,13 +115,6 @@ namespace UnityEngine
             onPrim = Closest(onSeg);
             return (onSeg - onPrim).magnitude;
         }
-
-        public void Extend(ref Vector3 min, ref Vector3 max)
-        {
-            Sphere(out Vector3 c, out float r);
-            min = Vector3.Min(min, c - Vector3.one * r);
-            max = Vector3.Max(max, c + Vector3.one * r);
-        }
     }
 
     internal static class Geo

@@ -25,19 +25,6 @@ namespace UnityEngine
             }
         }
 
-        public float[,] GetHeights(int xBase, int yBase, int width, int height)
-        {
-            var result = new float[height, width];
-            for (int y = 0; y < height; y++)
-            {
-                for (int x = 0; x < width; x++)
-                {
-                    result[y, x] = Sample(xBase + x, yBase + y);
-                }
-            }
-            return result;
-        }
-
         public void SetHeights(int xBase, int yBase, float[,] heights)
         {
             for (int y = 0; y < heights.GetLength(0); y++)
@@ -112,23 +99,6 @@ namespace UnityEngine
     {
         public TerrainData terrainData { get; set; }
         public float heightmapPixelError { get; set; } = 5f;
-
-        public static Terrain activeTerrain
-        {
-            get
-            {
-                foreach (Terrain t in FindObjectsOfType<Terrain>())
-                {
-                    if (t.isActiveAndEnabled)
-                    {
-                        return t;
-                    }
-                }
-                return null;
-            }
-        }
-
-        public Vector3 GetPosition() => transform.position;
 
         public float SampleHeight(Vector3 worldPosition)
         {
