@@ -35,19 +35,11 @@ namespace UnityEngine.Rendering
         public void Update()
         {
         }
-
-        public void WaitForCompletion()
-        {
-            AsyncGPUReadback.Complete(this);
-        }
     }
 
     public static class AsyncGPUReadback
     {
         static readonly List<AsyncGPUReadbackRequest> s_Pending = new List<AsyncGPUReadbackRequest>();
-
-        // Requests made so far, for the host and tests.
-        public static int RequestCount { get; private set; }
 
         public static AsyncGPUReadbackRequest Request(ComputeBuffer src, Action<AsyncGPUReadbackRequest> callback = null)
         {
@@ -69,14 +61,8 @@ namespace UnityEngine.Rendering
                 Buffer.BlockCopy(bytes, offset, state.data, 0, size);
             }
             var request = new AsyncGPUReadbackRequest { m_State = state };
-            RequestCount++;
             s_Pending.Add(request);
             return request;
-        }
-
-        public static void WaitAllRequests()
-        {
-            Pump();
         }
 
         internal static void Complete(AsyncGPUReadbackRequest request)
@@ -113,7 +99,6 @@ namespace UnityEngine.Rendering
                 r.m_State.done = r.m_State.hasError = true;
             }
             s_Pending.Clear();
-            RequestCount = 0;
         }
     }
 }

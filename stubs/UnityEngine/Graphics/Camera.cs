@@ -17,14 +17,8 @@ namespace UnityEngine
         public Color backgroundColor = new Color(49f / 255f, 77f / 255f, 121f / 255f, 5f / 255f);
         public RenderTexture targetTexture;
 
-        [NonSerialized] Shader m_ReplacementShader;
-        [NonSerialized] string m_ReplacementTag;
-
-        // Render calls on this camera and on all cameras, for the host and tests.
+        // Render calls on this camera, for the host and tests.
         [field: NonSerialized] public int renderCount { get; private set; }
-        public static int TotalRenderCount { get; private set; }
-
-        internal static void ResetTotal() => TotalRenderCount = 0;
 
         // The first enabled camera in the scene tagged "MainCamera".
         public static Camera main
@@ -48,21 +42,12 @@ namespace UnityEngine
 
         public void SetReplacementShader(Shader shader, string replacementTag)
         {
-            m_ReplacementShader = shader;
-            m_ReplacementTag = replacementTag;
-        }
-
-        public void ResetReplacementShader()
-        {
-            m_ReplacementShader = null;
-            m_ReplacementTag = null;
         }
 
         // No scene is drawn: the target texture is cleared to backgroundColor (Skybox too, as no sky is drawn).
         public void Render()
         {
             renderCount++;
-            TotalRenderCount++;
             if (targetTexture != null && (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox))
             {
                 targetTexture.Clear(backgroundColor);
@@ -82,33 +67,9 @@ namespace UnityEngine
             return new Vector3(nx * t * aspect * v.z, ny * t * v.z, v.z);
         }
 
-        Vector3 CameraToViewport(Vector3 c)
-        {
-            if (orthographic)
-            {
-                return new Vector3(c.x / (orthographicSize * aspect) * 0.5f + 0.5f, c.y / orthographicSize * 0.5f + 0.5f, c.z);
-            }
-            float t = (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            if (Math.Abs(c.z) < 1e-7f)
-            {
-                return new Vector3(0.5f, 0.5f, c.z);
-            }
-            return new Vector3(c.x / (c.z * t * aspect) * 0.5f + 0.5f, c.y / (c.z * t) * 0.5f + 0.5f, c.z);
-        }
-
         Vector3 CameraToWorld(Vector3 c) => transform.position + transform.rotation * c;
-        Vector3 WorldToCamera(Vector3 w) => Quaternion.Inverse(transform.rotation) * (w - transform.position);
 
         public Vector3 ViewportToWorldPoint(Vector3 position) => CameraToWorld(ViewportToCamera(position));
-        public Vector3 WorldToViewportPoint(Vector3 position) => CameraToViewport(WorldToCamera(position));
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
 
         // The ray starts on the near plane, as in Unity.
         public Ray ScreenPointToRay(Vector3 position)

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using Unity.Collections;
 
 namespace UnityEngine
 {
@@ -11,11 +10,6 @@ namespace UnityEngine
     public enum ComputeBufferType
     {
         Default = 0,
-        Raw = 1,
-        Append = 2,
-        Counter = 4,
-        Constant = 8,
-        Structured = 16,
         IndirectArguments = 256
     }
 
@@ -41,13 +35,11 @@ namespace UnityEngine
             }
             m_Count = count;
             m_Stride = stride;
-            this.type = type;
             m_Data = new byte[(long)count * stride];
         }
 
         public int count => m_Count;
         public int stride => m_Stride;
-        public ComputeBufferType type { get; }
 
         public bool IsValid() => m_Data != null;
         public void Release() => m_Data = null;
@@ -87,11 +79,6 @@ namespace UnityEngine
                 throw new ArgumentNullException(nameof(data));
             }
             ElementCopy<T>.Write(CollectionsMarshal.AsSpan(data), managedBufferStartIndex, count, Bytes("SetData"), computeBufferStartIndex);
-        }
-
-        public void SetData<T>(NativeArray<T> data) where T : struct
-        {
-            SetData(data.ToArray());
         }
 
         public void GetData(Array data)

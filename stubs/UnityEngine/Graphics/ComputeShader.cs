@@ -6,16 +6,10 @@ namespace UnityEngine
 {
     public sealed class ComputeShader : Object
     {
-        [NonSerialized] readonly Dictionary<string, int> m_Kernels = new Dictionary<string, int>();
         [NonSerialized] readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
         [NonSerialized] readonly Dictionary<(int, string), ComputeBuffer> m_Buffers = new Dictionary<(int, string), ComputeBuffer>();
         [NonSerialized] readonly Dictionary<(int, string), Texture> m_Textures = new Dictionary<(int, string), Texture>();
         [NonSerialized] readonly Dictionary<int, int> m_KernelDispatches = new Dictionary<int, int>();
-
-        // Every Dispatch on any compute shader, for the host and tests.
-        public static int TotalDispatchCount { get; private set; }
-
-        internal static void ResetTotal() => TotalDispatchCount = 0;
 
         public ComputeShader()
         {
@@ -26,18 +20,7 @@ namespace UnityEngine
             this.name = name;
         }
 
-        public int DispatchCount { get; private set; }
         public int GetDispatchCount(int kernelIndex) => m_KernelDispatches.TryGetValue(kernelIndex, out int n) ? n : 0;
-
-        public int FindKernel(string name)
-        {
-            if (!m_Kernels.TryGetValue(name, out int k))
-            {
-                k = m_Kernels.Count;
-                m_Kernels[name] = k;
-            }
-            return k;
-        }
 
         public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ)
         {
@@ -45,8 +28,6 @@ namespace UnityEngine
             {
                 throw new ArgumentException("Thread group count is above the maximum allowed limit. Maximum allowed thread group count is 65535.");
             }
-            DispatchCount++;
-            TotalDispatchCount++;
             m_KernelDispatches[kernelIndex] = GetDispatchCount(kernelIndex) + 1;
         }
 
@@ -62,13 +43,7 @@ namespace UnityEngine
 
         // Read-back of what was set, for the host and tests (Unity offers no getters here).
         public int GetInt(string name) => m_Values.TryGetValue(name, out object v) && v is int i ? i : 0;
-        public float GetFloat(string name) => m_Values.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public bool GetBool(string name) => GetInt(name) != 0;
         public Vector4 GetVector(string name) => m_Values.TryGetValue(name, out object v) && v is Vector4 x ? x : default;
-        public Matrix4x4 GetMatrix(string name) => m_Values.TryGetValue(name, out object v) && v is Matrix4x4 m ? m : default;
-        public Vector4[] GetVectorArray(string name) => m_Values.TryGetValue(name, out object v) && v is Vector4[] a ? (Vector4[])a.Clone() : null;
-        public bool HasValue(string name) => m_Values.ContainsKey(name);
-        public ComputeBuffer GetBuffer(int kernelIndex, string name) => m_Buffers.TryGetValue((kernelIndex, name), out ComputeBuffer b) ? b : null;
-        public Texture GetTexture(int kernelIndex, string name) => m_Textures.TryGetValue((kernelIndex, name), out Texture t) ? t : null;
     }
 }

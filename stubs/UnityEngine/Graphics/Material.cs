@@ -30,13 +30,8 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(string name, float value) => s_Globals[name] = value;
-        public static void SetGlobalInt(string name, int value) => s_Globals[name] = (float)value;
         public static void SetGlobalVector(string name, Vector4 value) => s_Globals[name] = value;
         public static void SetGlobalTexture(string name, Texture value) => s_Globals[name] = value;
-
-        public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public static Vector4 GetGlobalVector(string name) => s_Globals.TryGetValue(name, out object v) && v is Vector4 x ? x : default;
-        public static Texture GetGlobalTexture(string name) => s_Globals.TryGetValue(name, out object v) ? v as Texture : null;
 
         internal static void ResetGlobals()
         {
@@ -98,17 +93,12 @@ namespace UnityEngine
         public void SetInt(string name, int value) => m_Floats[name] = value;
         public void SetVector(string name, Vector4 value) => m_Vectors[name] = value;
         public void SetColor(string name, Color value) => m_Vectors[name] = value;
-        public void SetMatrix(string name, Matrix4x4 value) => m_Matrices[name] = value;
         public void SetTexture(string name, Texture value) => m_Textures[name] = value;
         public void SetBuffer(string name, ComputeBuffer value) => (m_Buffers ??= new Dictionary<string, ComputeBuffer>())[name] = value;
 
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float f) ? f : 0f;
-        public int GetInt(string name) => (int)GetFloat(name);
-        public Vector4 GetVector(string name) => m_Vectors.TryGetValue(name, out Vector4 v) ? v : default;
         public Color GetColor(string name) => m_Vectors.TryGetValue(name, out Vector4 v) ? (Color)v : default;
-        public Matrix4x4 GetMatrix(string name) => m_Matrices.TryGetValue(name, out Matrix4x4 m) ? m : default;
         public Texture GetTexture(string name) => m_Textures.TryGetValue(name, out Texture t) ? t : null;
-        public ComputeBuffer GetBuffer(string name) => m_Buffers != null && m_Buffers.TryGetValue(name, out ComputeBuffer b) ? b : null;
     }
 
     public sealed class MaterialPropertyBlock

@@ -110,14 +110,10 @@ namespace UnityEngine
 
         public Vector3[] normals { get => Copy(m_Normals); set => m_Normals = Copy(value); }
         public Vector4[] tangents { get => Copy(m_Tangents); set => m_Tangents = Copy(value); }
-        public Color[] colors { get => Copy(m_Colors); set => m_Colors = Copy(value); }
         public BoneWeight[] boneWeights { get => Copy(m_BoneWeights); set => m_BoneWeights = Copy(value); }
         public Matrix4x4[] bindposes { get => Copy(m_Bindposes); set => m_Bindposes = Copy(value); }
 
         public Vector2[] uv { get => GetUV2(0); set => SetUV2(0, value); }
-        public Vector2[] uv2 { get => GetUV2(1); set => SetUV2(1, value); }
-        public Vector2[] uv3 { get => GetUV2(2); set => SetUV2(2, value); }
-        public Vector2[] uv4 { get => GetUV2(3); set => SetUV2(3, value); }
 
         Vector2[] GetUV2(int channel)
         {
@@ -157,60 +153,10 @@ namespace UnityEngine
             }
         }
 
-        public void SetUVs(int channel, List<Vector2> uvs)
-        {
-            CheckChannel(channel);
-            SetUV2(channel, uvs?.ToArray());
-        }
-
-        public void SetUVs(int channel, List<Vector3> uvs)
-        {
-            CheckChannel(channel);
-            SetChannel(channel, uvs == null || uvs.Count == 0 ? null : uvs.ConvertAll(v => (Vector4)v).ToArray());
-        }
-
         public void SetUVs(int channel, List<Vector4> uvs)
         {
             CheckChannel(channel);
             SetChannel(channel, uvs == null || uvs.Count == 0 ? null : uvs.ToArray());
-        }
-
-        public void GetUVs(int channel, List<Vector2> uvs)
-        {
-            CheckChannel(channel);
-            uvs.Clear();
-            uvs.AddRange(GetUV2(channel));
-        }
-
-        public void GetUVs(int channel, List<Vector4> uvs)
-        {
-            CheckChannel(channel);
-            uvs.Clear();
-            if (m_UVs[channel] != null)
-            {
-                uvs.AddRange(m_UVs[channel]);
-            }
-        }
-
-        public int subMeshCount
-        {
-            get => m_SubMeshes.Length;
-            set
-            {
-                if (value < 0)
-                {
-                    throw new ArgumentException("subMeshCount can't be set to negative value");
-                }
-                int[][] s = new int[value][];
-                int[] b = new int[value];
-                for (int i = 0; i < value; i++)
-                {
-                    s[i] = i < m_SubMeshes.Length ? m_SubMeshes[i] : new int[0];
-                    b[i] = i < m_BaseVertex.Length ? m_BaseVertex[i] : 0;
-                }
-                m_SubMeshes = s;
-                m_BaseVertex = b;
-            }
         }
 
         // All submeshes' triangles, each with its base vertex added; setting them makes one submesh.
@@ -263,22 +209,6 @@ namespace UnityEngine
             return r;
         }
 
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true, int baseVertex = 0)
-        {
-            if (!CheckSubMesh(submesh, "SetTriangles"))
-            {
-                return;
-            }
-            m_SubMeshes = (int[][])m_SubMeshes.Clone();
-            m_BaseVertex = (int[])m_BaseVertex.Clone();
-            m_SubMeshes[submesh] = Copy(triangles);
-            m_BaseVertex[submesh] = baseVertex;
-            if (calculateBounds)
-            {
-                RecalculateBounds();
-            }
-        }
-
         public uint GetIndexCount(int submesh) => CheckSubMesh(submesh, "GetIndexCount") ? (uint)m_SubMeshes[submesh].Length : 0u;
 
         // Submeshes lie one after another in the index buffer.
@@ -312,10 +242,6 @@ namespace UnityEngine
         }
 
         public void ClearBlendShapes()
-        {
-        }
-
-        public void MarkDynamic()
         {
         }
 

@@ -17,16 +17,6 @@ namespace UnityEngine
             set => SetSlot(0, value, false);
         }
 
-        public Material[] sharedMaterials
-        {
-            get => (Material[])m_Materials.Clone();
-            set
-            {
-                m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
-                m_Owned = null;
-            }
-        }
-
         public Material material
         {
             get => m_Materials.Length > 0 ? Instanced(0) : null;
@@ -46,7 +36,7 @@ namespace UnityEngine
             }
             set
             {
-                sharedMaterials = value;
+                m_Materials = value == null ? new Material[0] : (Material[])value.Clone();
                 m_Owned = (Material[])m_Materials.Clone();
             }
         }
@@ -146,7 +136,6 @@ namespace UnityEngine
         bool m_HasLocalBounds;
 
         public Transform rootBone;
-        public bool updateWhenOffscreen;
 
         public Mesh sharedMesh
         {

@@ -1,4 +1,4 @@
-// Plain stand-in for the Unity engine: Texture, Texture2D, Texture2DArray and RenderTexture, holding size, format and texels.
+// Plain stand-in for the Unity engine: Texture, Texture2D, Texture2DArray and RenderTexture, holding size and texels.
 using System;
 using UnityEngine.Rendering;
 
@@ -111,19 +111,12 @@ namespace UnityEngine
                 throw new ArgumentException("Texture2D: width and height must be greater than 0");
             }
             Resize(width, height);
-            format = textureFormat;
-            mipmapCount = mipChain ? 1 + (int)Math.Floor(Math.Log2(Math.Max(width, height))) : 1;
             // A new texture in Unity starts out grey (205 of 255 in every channel).
             FillTexels(new Color(205f / 255f, 205f / 255f, 205f / 255f, 205f / 255f));
         }
 
-        public TextureFormat format { get; }
-        public int mipmapCount { get; }
-
         // How many times Apply sent the texels to the device, for the host and tests.
         [field: NonSerialized] public int applyCount { get; private set; }
-
-        public Color GetPixel(int x, int y) => Texel(WrapX(x), WrapY(y));
 
         public void SetPixel(int x, int y, Color color) => SetTexel(WrapX(x), WrapY(y), color);
 
@@ -184,24 +177,11 @@ namespace UnityEngine
 
     public sealed class Texture2DArray : Texture
     {
-        public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain)
-        {
-            Resize(width, height);
-            this.depth = depth;
-            format = textureFormat;
-            dimension = TextureDimension.Tex2DArray;
-        }
-
-        public int depth { get; }
-        public TextureFormat format { get; }
     }
 
     public class RenderTexture : Texture
     {
-        [NonSerialized] bool m_Created;
-
         public int depth;
-        public RenderTextureFormat format;
         public int volumeDepth = 1;
         public bool enableRandomWrite;
         public bool useMipMap;
@@ -218,7 +198,6 @@ namespace UnityEngine
         {
             Resize(width, height);
             this.depth = depth;
-            this.format = format;
             FillTexels(Color.clear);
         }
 
@@ -229,15 +208,11 @@ namespace UnityEngine
                 Debug.LogError("RenderTexture.Create failed: width & height must be larger than 0");
                 return false;
             }
-            m_Created = true;
             return true;
         }
 
-        public bool IsCreated() => m_Created;
-
         public void Release()
         {
-            m_Created = false;
             FillTexels(Color.clear);
         }
 
@@ -249,10 +224,8 @@ namespace UnityEngine
         {
         }
 
-        // Rendering into a texture creates it, as in Unity.
         internal void Clear(Color color)
         {
-            m_Created = true;
             FillTexels(color);
         }
     }
