@@ -93,7 +93,6 @@ namespace UnityEngine
             go.m_ActiveSelf = src.m_ActiveSelf;
             go.m_Layer = src.m_Layer;
             go.m_Tag = src.m_Tag;
-            go.m_HideFlags = src.m_HideFlags;
             map[src] = go;
             map[src.m_Transform] = go.m_Transform;
             pairs.Add(new KeyValuePair<Component, Component>(src.m_Transform, go.m_Transform));
@@ -133,7 +132,6 @@ namespace UnityEngine
                 CoreEngine.InitObject(clone);
             }
             CopyFields(original, clone, null);
-            clone.m_HideFlags = original.m_HideFlags;
             clone.m_Name = original.m_Name + "(Clone)";
             return clone;
         }

@@ -158,12 +158,9 @@ namespace UnityEngine
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                if (req.m_Type0 != null && go.GetComponent(req.m_Type0) == null)
                 {
-                    if (needed != null && go.GetComponent(needed) == null)
-                    {
-                        AddComponent(go, needed);
-                    }
+                    AddComponent(go, req.m_Type0);
                 }
             }
             Component c = CreateComponentRaw(go, type);
@@ -566,7 +563,6 @@ namespace UnityEngine
                         LoadSceneNow(op.m_SceneName, false);
                     }
                     op.m_Progress = 1f;
-                    op.m_IsDone = true;
                 }
             }
             if (s_PendingLoad != null)

@@ -10,11 +10,6 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
-        public static bool IsEditMode
-        {
-            get { return CoreEngine.s_EditMode; }
-        }
-
         public static string ActiveSceneName
         {
             get { return CoreEngine.s_ActiveScene.Name; }
@@ -108,34 +103,6 @@ namespace UnityEngine
         public static GameObject[] SceneRoots()
         {
             return CoreEngine.Roots(CoreEngine.s_ActiveScene);
-        }
-
-        public static GameObject[] DontDestroyOnLoadRoots()
-        {
-            return CoreEngine.Roots(CoreEngine.s_DontDestroyScene);
-        }
-
-        // A path from a root ("Canvas/Rows/Row1"), inactive objects included; the active scene
-        // first, then the DontDestroyOnLoad objects.
-        public static GameObject FindPath(string path)
-        {
-            string[] parts = path.Trim('/').Split(new[] { '/' }, 2);
-            foreach (GameObject[] roots in new[] { SceneRoots(), DontDestroyOnLoadRoots() })
-            {
-                foreach (GameObject root in roots)
-                {
-                    if (root.name != parts[0])
-                    {
-                        continue;
-                    }
-                    Transform t = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
-                    if (t != null)
-                    {
-                        return t.gameObject;
-                    }
-                }
-            }
-            return null;
         }
 
         public static void Reset()

@@ -11,8 +11,6 @@ namespace UnityEngine
     public class GUISkin
     {
         public GUIStyle label { get; set; } = new GUIStyle();
-
-        public GUIStyle box { get; set; } = new GUIStyle();
     }
 
     public static class GUI

@@ -1,30 +1,15 @@
-// Plain stand-in for the Unity engine: Object (names, ids, Unity null, Instantiate/Destroy statics) and HideFlags.
+// Plain stand-in for the Unity engine: Object (names, ids, Unity null, Instantiate/Destroy statics).
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
-
     public class Object
     {
         [NonSerialized] internal int m_InstanceId;
         [NonSerialized] internal bool m_Destroyed;
         [NonSerialized] internal bool m_IsAsset;
         [NonSerialized] internal string m_Name = "";
-        [NonSerialized] internal HideFlags m_HideFlags;
 
         public Object()
         {
@@ -37,12 +22,6 @@ namespace UnityEngine
             set { SetName(value); }
         }
 
-        public HideFlags hideFlags
-        {
-            get { return m_HideFlags; }
-            set { m_HideFlags = value; }
-        }
-
         internal virtual string GetName()
         {
             return m_Name;
@@ -51,11 +30,6 @@ namespace UnityEngine
         internal virtual void SetName(string value)
         {
             m_Name = value ?? "";
-        }
-
-        public int GetInstanceID()
-        {
-            return m_InstanceId;
         }
 
         public override string ToString()
@@ -102,29 +76,14 @@ namespace UnityEngine
             return CoreEngine.IsAlive(exists);
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return CoreCloner.Instantiate(original, false, default, default, null, false);
-        }
-
         public static T Instantiate<T>(T original) where T : Object
         {
             return (T)CoreCloner.Instantiate(original, false, default, default, null, false);
         }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)CoreCloner.Instantiate(original, false, default, default, parent, true);
-        }
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return (T)CoreCloner.Instantiate(original, true, position, rotation, null, false);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)CoreCloner.Instantiate(original, true, position, rotation, parent, true);
         }
 
         public static void Destroy(Object obj)
@@ -140,12 +99,6 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             CoreEngine.DontDestroyOnLoad(target);
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object

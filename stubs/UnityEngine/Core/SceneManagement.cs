@@ -1,14 +1,8 @@
-// Plain stand-in for the Unity engine: SceneManager, Scene, LoadSceneMode and AsyncOperation (scenes are builders registered by the host).
+// Plain stand-in for the Unity engine: SceneManager, Scene and AsyncOperation (scenes are builders registered by the host).
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode
-    {
-        Single = 0,
-        Additive = 1
-    }
-
     public struct Scene
     {
         internal readonly SceneData m_Data;
@@ -22,25 +16,10 @@ namespace UnityEngine.SceneManagement
         {
             get { return m_Data?.Name; }
         }
-
-        public bool IsValid()
-        {
-            return m_Data != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            return m_Data == null ? new GameObject[0] : CoreEngine.Roots(m_Data);
-        }
     }
 
     public static class SceneManager
     {
-        public static Scene GetActiveScene()
-        {
-            return new Scene(CoreEngine.s_ActiveScene);
-        }
-
         public static void LoadScene(string sceneName)
         {
             if (CoreEngine.RequestLoad(sceneName))
@@ -69,7 +48,6 @@ namespace UnityEngine
         internal readonly string m_SceneName;
         internal int m_Frames;
         internal float m_Progress;
-        internal bool m_IsDone;
 
         internal AsyncOperation(string sceneName)
         {
@@ -79,11 +57,6 @@ namespace UnityEngine
         public float progress
         {
             get { return m_Progress; }
-        }
-
-        public bool isDone
-        {
-            get { return m_IsDone; }
         }
     }
 }

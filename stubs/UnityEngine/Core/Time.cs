@@ -15,11 +15,6 @@ namespace UnityEngine
             get { return EngineHost.DeltaTime; }
         }
 
-        public static float fixedDeltaTime
-        {
-            get { return EngineHost.DeltaTime; }
-        }
-
         public static float timeScale
         {
             get { return s_TimeScale; }
@@ -28,17 +23,11 @@ namespace UnityEngine
 
         public static float time { get; private set; }
 
-        public static float unscaledTime { get; private set; }
-
         public static float realtimeSinceStartup { get; private set; }
-
-        public static int frameCount { get; private set; }
 
         internal static void BeginFrame()
         {
-            frameCount++;
             time += deltaTime;
-            unscaledTime += unscaledDeltaTime;
             realtimeSinceStartup += unscaledDeltaTime;
         }
 
@@ -46,9 +35,7 @@ namespace UnityEngine
         {
             s_TimeScale = 1f;
             time = 0f;
-            unscaledTime = 0f;
             realtimeSinceStartup = 0f;
-            frameCount = 0;
         }
     }
 }
