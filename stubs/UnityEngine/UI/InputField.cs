@@ -6,7 +6,7 @@ namespace UnityEngine.UI
 {
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { Standard = 0, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Pin = 8 }
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
@@ -18,33 +18,12 @@ namespace UnityEngine.UI
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
-        public Text textComponent { get => m_TextComponent; set { m_TextComponent = value; UpdateLabel(); } }
         public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); SetText(m_Text, true); } }
         public string text { get => m_Text; set => SetText(value, true); }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         // Set by the host while the player types in the field (Unity: the field holds the keyboard focus).
         [field: NonSerialized] public bool isFocused { get; set; }
-
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
-
-        public void ActivateInputField()
-        {
-            isFocused = true;
-        }
-
-        // Leaving the field ends the edit: onEndEdit gets the text, as in Unity.
-        public void DeactivateInputField()
-        {
-            if (!isFocused)
-            {
-                return;
-            }
-            isFocused = false;
-            m_OnEndEdit.Invoke(m_Text);
-        }
 
         // As in Unity, text set from code goes through the content type's character check and the limit.
         void SetText(string value, bool notify)

@@ -1,13 +1,10 @@
-// Plain stand-in for the Unity engine: UnityEvent, UnityEvent<T>, UnityAction and the editor-wired persistent calls.
+// Plain stand-in for the Unity engine: UnityEvent, UnityEvent<T> and the editor-wired persistent calls.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
-
     public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
 
     [Serializable]
@@ -99,12 +96,10 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         [SerializeField] protected List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
-        [NonSerialized] protected List<Delegate> m_RuntimeCalls;
 
         protected abstract Type[] DynamicTypes { get; }
 
         List<PersistentCall> Calls => m_PersistentCalls ??= new List<PersistentCall>();
-        protected List<Delegate> RuntimeCalls => m_RuntimeCalls ??= new List<Delegate>();
 
         public void AddPersistentListener(Object target, string methodName)
         {
@@ -136,16 +131,7 @@ namespace UnityEngine.Events
             Calls.Add(call);
         }
 
-        public int GetPersistentEventCount() => Calls.Count;
-        public Object GetPersistentTarget(int index) => Calls[index].target;
-        public string GetPersistentMethodName(int index) => Calls[index].methodName;
-
-        public void RemoveAllListeners()
-        {
-            RuntimeCalls.Clear();
-        }
-
-        // Persistent calls first, then runtime listeners, as in Unity; destroyed targets are skipped.
+        // Destroyed targets are skipped, as in Unity.
         protected void InvokePersistent(object[] dynamicArgs)
         {
             foreach (PersistentCall call in Calls.ToArray())
@@ -179,16 +165,9 @@ namespace UnityEngine.Events
         static readonly Type[] NoTypes = new Type[0];
         protected override Type[] DynamicTypes => NoTypes;
 
-        public void AddListener(UnityAction call) => RuntimeCalls.Add(call);
-        public void RemoveListener(UnityAction call) => RuntimeCalls.Remove(call);
-
         public void Invoke()
         {
             InvokePersistent(null);
-            foreach (Delegate d in RuntimeCalls.ToArray())
-            {
-                ((UnityAction)d)();
-            }
         }
     }
 
@@ -198,16 +177,9 @@ namespace UnityEngine.Events
         static readonly Type[] Types = { typeof(T0) };
         protected override Type[] DynamicTypes => Types;
 
-        public void AddListener(UnityAction<T0> call) => RuntimeCalls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => RuntimeCalls.Remove(call);
-
         public void Invoke(T0 arg0)
         {
             InvokePersistent(new object[] { arg0 });
-            foreach (Delegate d in RuntimeCalls.ToArray())
-            {
-                ((UnityAction<T0>)d)(arg0);
-            }
         }
     }
 }
