@@ -1,4 +1,4 @@
-// Plain stand-in for the Unity engine: AnimationClip (a name, length and frame rate), RuntimeAnimatorController and Avatar (a human bone name table).
+// Plain stand-in for the Unity engine: AnimationClip (a name and length), RuntimeAnimatorController and Avatar (a human bone name table).
 namespace UnityEngine
 {
     public sealed class AnimationClip : Object
@@ -6,11 +6,10 @@ namespace UnityEngine
         float m_Length;
 
         public float length => m_Length;
-        public float frameRate { get; set; } = 60f;
 
-        public static AnimationClip Create(string name, float length, float frameRate = 30f)
+        public static AnimationClip Create(string name, float length)
         {
-            return new AnimationClip { name = name, m_Length = Mathf.Max(0f, length), frameRate = frameRate };
+            return new AnimationClip { name = name, m_Length = Mathf.Max(0f, length) };
         }
     }
 
@@ -22,8 +21,6 @@ namespace UnityEngine
         {
             m_Clips = clips ?? new AnimationClip[0];
         }
-
-        public AnimationClip[] animationClips => m_Clips != null ? (AnimationClip[])m_Clips.Clone() : new AnimationClip[0];
 
         internal AnimationClip Find(string stateName)
         {

@@ -11,8 +11,6 @@ namespace UnityEngine
 
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
-        public int shortNameHash => Animator.StringToHash(m_Name ?? "");
-        public bool IsName(string name) => m_Name != null && (name == m_Name || name == "Base Layer." + m_Name);
     }
 
     public class Animator : Behaviour
@@ -120,20 +118,6 @@ namespace UnityEngine
         void Update()
         {
             Update(Time.deltaTime);
-        }
-
-        public static int StringToHash(string name)
-        {
-            uint crc = 0xFFFFFFFFu;
-            foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++)
-                {
-                    crc = (crc & 1u) != 0 ? (crc >> 1) ^ 0xEDB88320u : crc >> 1;
-                }
-            }
-            return unchecked((int)~crc);
         }
 
         AnimationClip Lookup(string stateName)

@@ -13,9 +13,7 @@ namespace UnityEngine
         float m_SpatialBlend;
         public bool loop;
         public bool playOnAwake = true;
-        public bool mute;
         public AudioRolloffMode rolloffMode;
-        public float minDistance = 1f;
         public float maxDistance = 500f;
         public AudioMixerGroup outputAudioMixerGroup;
 
