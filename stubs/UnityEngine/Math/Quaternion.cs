@@ -22,7 +22,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
         public Vector3 eulerAngles
