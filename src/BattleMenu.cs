@@ -524,9 +524,12 @@ public class BattleMenu : MonoBehaviour
             if (!UnitUiList[i].Rank.isFocused)
             {if (UnitUiList[i].Rank.text == "")
               {UnitUiList[i].Rank.text = "1";}}
-            // Amount must hold a parsable integer; an empty or non-numeric field throws here every
-            // frame.
-            TotalBattleSize += int.Parse(UnitUiList[i].Amount.text);
+            if (!UnitUiList[i].Amount.isFocused)
+            {if (UnitUiList[i].Amount.text == "")
+              {UnitUiList[i].Amount.text = "1";}}
+            // A field still being edited may be empty or hold only a minus sign; it counts as 0.
+            int.TryParse(UnitUiList[i].Amount.text, out int amount);
+            TotalBattleSize += amount;
             if (UnitUiList[i].Team.value != LastTeam)
             {
                 Double = true;

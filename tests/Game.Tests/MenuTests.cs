@@ -99,6 +99,12 @@ namespace Game.Tests
             // The custom category's base unit stands twice as far apart.
             Run("select " + Row1 + "/Category 2");
             Assert.Equal(Mathf.Sqrt(1000) * 0.002f, Get<RectTransform>("Canvas/Map/Zoom/MapImage/Army1").localScale.x, 5);
+
+            // An amount cleared while it is edited counts as 0; left empty, it becomes 1.
+            Run("set " + Row3 + "/Amount InputField.isFocused true", "set " + Row3 + "/Amount InputField.text", "frames 1");
+            Assert.Equal(1000, BattleMenu.TotalBattleSize);
+            Run("set " + Row3 + "/Amount InputField.isFocused false", "frames 1");
+            Assert.Equal("1", Get<InputField>(Row3 + "/Amount").text);
         }
 
         [Fact]
