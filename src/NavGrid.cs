@@ -992,7 +992,7 @@ public class NavGrid : MonoBehaviour
                                 // GridObstacleUpdateSpeed cells per pass, for example 50 cells for
                                 // 1000 * 0.05. CurrentUpdate sweeps x, then y, then wraps to zero.
                                 int upseg = Mathf.RoundToInt(Size * GridObstacleUpdateSpeed);
-                                NavGpu.SetVector("StartOffset", new Vector2(0, 0));
+                                NavGpu.SetVector("StartOffset", CurrentUpdate);
                                    NavGpu.SetTexture(0, "Grid", AiGpuGrid);
                                 NavGpu.SetTexture(0, "AreaDamage", DamageGrid);
                                 NavGpu.SetTexture(0, "Ground", GroundDepthTex);

@@ -107,6 +107,11 @@ namespace Game.Tests
             // 200 swordsmen in 14 ranks of 15 behind the front at z 300, 1 m apart.
             Assert.All(ai.Take(200), u => Assert.True(Mathf.Abs(u.Position.x - 500) < 7.5f && u.Position.y > 286.5f && u.Position.y < 300.5f));
             Assert.True(ai.Take(200).Max(u => u.Position.x) - ai.Take(200).Min(u => u.Position.x) > 13);
+
+            // Each pass refreshes the obstacles of the grid's next square.
+            Vector4 square = NavGrid.navGpu.GetVector("StartOffset");
+            Run("frames 1");
+            Assert.NotEqual(square, NavGrid.navGpu.GetVector("StartOffset"));
         }
 
         [Fact]
