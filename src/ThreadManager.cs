@@ -1002,7 +1002,7 @@ public class ThreadManager : MonoBehaviour
                 PlayerKillsTotal = armydata[playerKslot];
             }
             playerDamageTotal = PlayerDamageTotal;
-            playerKillsTotal = armydata[playerKslot];
+            playerKillsTotal = PlayerKillsTotal;
         }
 
 
