@@ -1392,9 +1392,9 @@ public class BattleMenu : MonoBehaviour
                 PlayerPrefs.SetInt(i + "CustomIsRanged", 0);
             }
             PlayerPrefs.SetFloat(i + "CustomImpact", AllCustom[i].ImpaceForce);
-            if (AllCustom[i].IsRanged)
+            // A ranged unit loaded without its projectile (its name no longer found) saves none.
+            if (AllCustom[i].IsRanged && AllCustom[i].Projectile != null)
             {
-                // A ranged unit must have a projectile here; IsRanged without one cannot be saved.
                 PlayerPrefs.SetString(i + "CustomProjectile", AllCustom[i].Projectile.name);
             }
             else

@@ -186,6 +186,12 @@ namespace Game.Tests
             Restart();
             Run("click Canvas/Setup/Units", "select Canvas/Custom/CustomUnits 1");
             Assert.Equal(("Guard", "Archer"), (Get<InputField>("Canvas/Custom/Name").text, Options("Canvas/Custom/AllUnits")[Get<Dropdown>("Canvas/Custom/AllUnits").value]));
+
+            // A stored projectile that is no longer there leaves the unit without one, and saving goes on.
+            PlayerPrefs.SetString("0CustomProjectile", "Spear");
+            Restart();
+            Run("click Canvas/Setup/Units", "type Canvas/Custom/Name Scout", "click Canvas/Custom/Save");
+            Assert.Equal(("", "Scout"), (PlayerPrefs.GetString("0CustomProjectile"), PlayerPrefs.GetString("1CustomName")));
         }
 
         [Fact]
