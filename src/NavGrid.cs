@@ -122,10 +122,15 @@ public class NavGrid : MonoBehaviour
 
     private void OnDestroy()
     {
-        LiquidColor.Release();
+        // The liquid textures exist only once liquid volumes were on.
+        if (LiquidColor != null)
+            LiquidColor.Release();
         DamageGrid.Release();
-        LiquidVolumeFloat.Release();
-        LiquidVolumeTex.Release();
+        if (LiquidVolumeTex != null)
+        {
+            LiquidVolumeFloat.Release();
+            LiquidVolumeTex.Release();
+        }
         navOrderDirection = null;
         NavOrderDirection.Release();
         Destroy(NavOrderDirection);
@@ -145,7 +150,8 @@ public class NavGrid : MonoBehaviour
         DynamicGrid.Release();
         if (hlftest != null)
             hlftest.Release();
-        LiquidVolumeCurrent.Release();
+        if (LiquidVolumeCurrent != null)
+            LiquidVolumeCurrent.Release();
         Destroy(hlftest);
         Destroy(DynamicGrid);
         Destroy(LiquidVolumeCurrent);
@@ -154,6 +160,14 @@ public class NavGrid : MonoBehaviour
         Destroy(LiquidVolumeFloat);
         Destroy(LiquidVolumeTex);
         OrderBuffer.Dispose();
+        DamageGridWrite.Release();
+        Destroy(DamageGridWrite);
+        bloodSplatread.Release();
+        Destroy(bloodSplatread);
+        NoWalk.Release();
+        Destroy(NoWalk);
+        if (emitbuff != null) emitbuff.Dispose();
+        if (GHeights != null) GHeights.Dispose();
         Shader.SetGlobalFloat("gsize", 0);
         Destroy(AiGpuGrid);
         Destroy(GridNavDirection);
@@ -405,7 +419,7 @@ public class NavGrid : MonoBehaviour
         NavOrderDirection = new RenderTexture(1, 1, 0, RenderTextureFormat.R8);
         NavOrderDirection.dimension = TextureDimension.Tex2DArray;
         NavOrderDirection.enableRandomWrite = true;
-        NavOrderDirection.volumeDepth = MaxActiveTargets;
+        NavOrderDirection.volumeDepth = Mathf.Max(1, MaxActiveTargets);
         NavOrderDirection.Create();
         gridNavDirection = GridNavDirection;  gridNavDirection.dimension = TextureDimension.Tex2DArray;
         GroundDepth = new RenderTexture(Size, Size, 1, RenderTextureFormat.RGFloat);
@@ -435,8 +449,8 @@ public class NavGrid : MonoBehaviour
         GridNavOrder.wrapMode = TextureWrapMode.Clamp;
         GridNavOrder.filterMode = FilterMode.Point;
         // The order-path array has one layer per search slot, matching the SearchGrid indices from
-        // AddTarget.
-        GridNavOrder.volumeDepth = MaxActiveTargetSearches;
+        // AddTarget; with RTS off there are none, and the arrays keep the one layer a texture needs.
+        GridNavOrder.volumeDepth = Mathf.Max(1, MaxActiveTargetSearches);
         GridNavOrder.Create();
         gridNavOrder = GridNavOrder;
 
@@ -625,8 +639,7 @@ public class NavGrid : MonoBehaviour
         {
             LiquidVolumes = !LiquidVolumes;
         }
-        // Toggling V on at runtime creates only the int and float volume textures; LiquidColor and
-        // LiquidVolumeCurrent are created only in Create.
+        // Toggling V on at runtime creates the volume textures that Create skipped with volumes off.
         if (LiquidVolumes && LiquidVolumeTex == null)
         {
             Debug.Log("CREATING LIQUID VOLUMES");
@@ -636,6 +649,15 @@ public class NavGrid : MonoBehaviour
             LiquidVolumeTex.Create();
             LiquidVolumeFloat = new RenderTexture(Size, Size, 0, RenderTextureFormat.RHalf);
             LiquidVolumeFloat.enableRandomWrite = true; LiquidVolumeFloat.useMipMap = true; LiquidVolumeFloat.autoGenerateMips = false; LiquidVolumeFloat.Create();
+            LiquidVolumeCurrent = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
+            LiquidVolumeCurrent.enableRandomWrite = true;
+            LiquidVolumeCurrent.useMipMap = false;
+            LiquidVolumeCurrent.Create();
+            LiquidColor = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
+            LiquidColor.enableRandomWrite = true;
+            LiquidColor.useMipMap = false;
+            LiquidColor.Create();
+            Shader.SetGlobalTexture("liquidcolor", LiquidColor);
         }
         // The order buffer is rebound every frame on both AI kernels and kernel 1, keeping the
         // bindings current.
@@ -676,6 +698,7 @@ public class NavGrid : MonoBehaviour
             NavGpu.Dispatch(3, 1, 1, 1);
             float[] vals = new float[1];
             half.GetData(vals);
+            half.Release();
             ValueReturn = vals[0];
         }
         gridNav = GridNav;
@@ -932,8 +955,8 @@ public class NavGrid : MonoBehaviour
                                 pathdistancesearched = 999999;
                             }
                                 // Accelerated mode runs 50 search passes per frame until 80% of
-                                // FarthestArmies is reached, then 5 per frame. After about 2000
-                                // more frames it switches back to one pass per frame.
+                                // FarthestArmies is reached (5 on the frame that gets there), or
+                                // for at most 2000 frames, then switches back to one pass per frame.
                                 to = 5;
                                 if(pathdistancesearched < Army.FarthestArmies * .8f)
                                 {
@@ -1306,7 +1329,8 @@ public class NavGrid : MonoBehaviour
         navGpu.SetTexture(7, "Ground", GroundDepthTex);
 
         
-        // The readback buffer is replaced on every call, so Res may change between calls.
+        // The readback buffer is replaced on every call, so Res may change between calls; the
+        // returned heights are kept while Res stays the same.
         // Dispatching a single group means Res must fit within one thread group.
         if(GHeights != null)
         {
@@ -1319,7 +1343,7 @@ public class NavGrid : MonoBehaviour
         }
         else
         {
-            GhReturn = new float[Res * Res];
+            if (GhReturn.Length != Res * Res) GhReturn = new float[Res * Res];
             GHeights = new ComputeBuffer(Res * Res, sizeof(float));
         }
         navGpu.SetBuffer(7, "GridGrab", GHeights);
@@ -1354,7 +1378,6 @@ public class NavGrid : MonoBehaviour
                     xind++;
             }
         }
-        else
         GetNow = true;
     }
     [System.Serializable]

@@ -313,6 +313,23 @@ namespace Game.Tests
             Assert.Equal(day.SkyHorz * 0.6f, RenderSettings.ambientSkyColor);
             Assert.Equal(day.SunCol, Get<BGUEBSLight>("Sun").color);
             Assert.Equal(day.SkyHorz * 0.8f, Get<UEBSTwoLighting>("Lighting").FogColor);
+
+            // Opened with liquid volumes off, the grid closes cleanly, and V makes every volume texture.
+            EngineHost.RegisterScene("DryMap", () => { DesertMap.Build(1000, Vector3.zero); GameObject.Find("NavGrid").GetComponent<NavGrid>().LiquidVolumes = false; });
+            Run("scene DryMap", "frames 2", "scene DryMap", "frames 2", "key V", "frames 1");
+            Assert.NotNull(Get<NavGrid>("NavGrid").LiquidVolumeCurrent);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void WithRtsOffTheGridStillMakesItsOrderArrays()
+        {
+            Menu();
+            Run("toggle Canvas/Setup/Rts off");
+            MenuBattle(100, 100);
+            Run("frames 2");
+            Assert.True(NavGrid.DisableRts);
+            Assert.Equal((1, 1), (NavGrid.GridNavOrder.volumeDepth, NavGrid.NavOrderDirection.volumeDepth));
         }
 
         [Fact]
