@@ -254,8 +254,8 @@ public class Army : MonoBehaviour
 
 
     /// <summary>
-    /// Hands out consecutive indices into KillCounts, starting from 0: the first three calls return
-    /// 0, 1 and 2. OnDestroy resets the counter to 0.
+    /// Hands out consecutive indices into KillCounts from KillCountSlot, which ThreadManager starts
+    /// at 200, above the per-army kill and death slots. OnDestroy resets the counter to 0.
     /// </summary>
     public static int GetCountSlot()
     {
@@ -804,9 +804,7 @@ public class Army : MonoBehaviour
         if (selectid == 0)
         {
             // Only the first army to start reserves these shared slots; selectid stays non-zero
-            // afterwards until OnDestroy resets it. Because the counter starts at 0, the attack
-            // state takes slot 0 and selectid gets slot 1, which keeps this check from passing a
-            // second time.
+            // afterwards (the slots start at 200) until OnDestroy resets it.
             AttackStateIndex = GetCountSlot();
 
             selectid = GetCountSlot();
