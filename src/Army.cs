@@ -910,9 +910,9 @@ public class Army : MonoBehaviour
         {
             for (int i = 0; i < CustomAreaSpawners.Length; i++)
             {
-                // The index is compared against SpawnedAi.Count minus 1 before this unit is added,
-                // so each custom spawner places the unit that comes after the index it names.
-                if (CustomAreaSpawners[i].AiIndex == SpawnedAi.Count-1)
+                // This unit's index is SpawnedAi.Count, since it is added below, so each custom
+                // spawner places the unit it names.
+                if (CustomAreaSpawners[i].AiIndex == SpawnedAi.Count)
                 {
                     Debug.Log("AI SPAWNED IN SPECIFIED POSITION...........................................................");
                     newac.Position = new Vector2(CustomAreaSpawners[i].SpawnPosition.position.x, CustomAreaSpawners[i].SpawnPosition.position.z);
@@ -992,6 +992,10 @@ public class Army : MonoBehaviour
             Debug.Log("Setting all world gpu ai " + SpawnCheckWorld);
             SetBufferLarge(ref AllAi, AllGpuAi.ToArray(), 500);
 
+            if (AiDamage != null)
+            {
+                AiDamage.Dispose();
+            }
             AiDamage = new ComputeBuffer(AllGpuAi.Count, 4);
             int[] newdamages = new int[AllGpuAi.Count];
             AiDamage.SetData(newdamages);
@@ -1710,6 +1714,7 @@ public class Army : MonoBehaviour
     {
         if (AiDamage != null)
         {
+            AiDamage.Dispose();
             AiDamage = new ComputeBuffer(1, 4);
             int[] Emptydamage = new int[1];
             AiDamage.SetData(Emptydamage);
@@ -1722,6 +1727,10 @@ public class Army : MonoBehaviour
 
         LoadedCharacters = null;
         selectid = 0;
+        if (AllAi != null)
+        {
+            AllAi.Dispose();
+        }
         AllAi = NewArmyBuffer(1);
         GPUAi[] em = new GPUAi[1];
         AllAi.SetData(em);
@@ -1764,8 +1773,12 @@ public class Army : MonoBehaviour
         {
             cols1.Dispose();
         }
-        // A fresh buffer is made and then disposed and nulled right after; the effect is that
-        // KillCounts is left null.
+        // The old buffer is disposed, and a fresh one is made and then disposed and nulled right
+        // after; the effect is that KillCounts is left null.
+        if (KillCounts != null)
+        {
+            KillCounts.Dispose();
+        }
         KillCounts = new ComputeBuffer(1 , 4);
         int[] Emptynow = new int[1];
         KillCounts.SetData(Emptynow);

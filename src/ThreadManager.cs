@@ -1012,6 +1012,10 @@ public class ThreadManager : MonoBehaviour
         if (splashChange)
         {
             splashChange = false;
+            if (SplashBuff != null)
+            {
+                SplashBuff.Dispose();
+            }
             SplashBuff = new ComputeBuffer(SplashDamages.Count, 4 * 4);
             SplashBuff.SetData(SplashDamages);
         }
@@ -1840,10 +1844,11 @@ public class ThreadManager : MonoBehaviour
             if (StartBattle )
             {
                 // The battle is over when at most one team is left standing. The label reads the
-                // unit name from that team's first army.
+                // unit name from that team's first army; with no team left, none is named.
                 if (TeamsDead >= Teams.Count-1)
                 {
                     BattleOver = true;
+                    if (TeamsDead < Teams.Count)
                     ShadowLabel(new Rect((Screen.width / 2) - 200, (Screen.height / 2.6f), 800, 60), "Team " + (WinnerTeam + 1) + " (" + Teams[WinnerTeam].Armies[0].BattleUnitSetting.UnitName + ") Won!", 40);
                 }
                 else
