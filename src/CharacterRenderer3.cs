@@ -236,35 +236,57 @@ public class CharacterRenderer3 : MonoBehaviour {
     {
 		bonememory = 0; //we are destroyed.
 		int[] ip = new int[1];
+		if (BoneKeysBuff != null)
+			BoneKeysBuff.Dispose ();
 		BoneKeysBuff = new ComputeBuffer (1, sizeof(int));
 		BoneKeysBuff.SetData (ip);
 
+		if (BonePropBuff != null)
+			BonePropBuff.Dispose ();
 		BonePropBuff = new ComputeBuffer (1, sizeof(int));
 		BonePropBuff.SetData (ip);
 
+		if (AnimPlayInfo != null)
+			AnimPlayInfo.Dispose ();
 		AnimPlayInfo = new ComputeBuffer (1, sizeof(int));
 		AnimPlayInfo.SetData (ip);
 
+		if (BoneBase != null)
+			BoneBase.Dispose ();
 		BoneBase = new ComputeBuffer (1, sizeof(int));
 		BoneBase.SetData (ip);
 
+		if (PositionLerps != null)
+			PositionLerps.Dispose ();
 		PositionLerps = new ComputeBuffer (1, sizeof(int));
 		PositionLerps.SetData (ip);
 
+		if (MatrixBuffer != null)
+			MatrixBuffer.Dispose ();
 		MatrixBuffer = new ComputeBuffer (1, sizeof(int));
 		MatrixBuffer.SetData (ip);
 
+		if (MatrixCompute != null)
+			MatrixCompute.Dispose ();
 		MatrixCompute = new ComputeBuffer (1, sizeof(int));
 		MatrixCompute.SetData (ip);
 
+		if (CountBuff != null)
+			CountBuff.Dispose ();
 		CountBuff = new ComputeBuffer (1, sizeof(int));
 		CountBuff.SetData (ip);
 
+		if (CountBuffMat != null)
+			CountBuffMat.Dispose ();
 		CountBuffMat = new ComputeBuffer (1, sizeof(int));
 		CountBuffMat.SetData (ip);
 
+		if (TotalBuffMat != null)
+			TotalBuffMat.Dispose ();
 		TotalBuffMat = new ComputeBuffer (1, sizeof(int));
 		TotalBuffMat.SetData (ip);
+		if (argbuff != null)
+			argbuff.Dispose ();
 		argbuff = new ComputeBuffer (1, sizeof(int));
 		argbuff.SetData (ip);
 
@@ -316,6 +338,9 @@ public class CharacterRenderer3 : MonoBehaviour {
 
 		if (argbuff != null)
 			argbuff.Dispose ();
+
+		if (rnd != null)
+			rnd.Dispose ();
 
 		BoneOffs = null;
 		LodRenderStates = null;
@@ -392,10 +417,8 @@ public class CharacterRenderer3 : MonoBehaviour {
         LodCompute.SetBuffer(3, "RandRend", rnd);
         LodCompute.SetInt("XRes", renderstateres);
         LodCompute.SetInt("TotalRes", totalres);
-        // The integer division happens before CeilToInt, so the group count rounds down and up to
-        // 31 texels at the end are never written. Example: 1000 texels gives 31 groups, which
-        // covers 992.
-        LodCompute.Dispatch(3, Mathf.CeilToInt((float)(totalres / 32)), 1, 1);
+        // One group per 32 texels, rounded up: 1000 texels gives 32 groups.
+        LodCompute.Dispatch(3, Mathf.CeilToInt(totalres / 32f), 1, 1);
        
 
 
@@ -1206,6 +1229,7 @@ public class CharacterRenderer3 : MonoBehaviour {
                             // required side length. The random no-render pattern is then
                             // regenerated for the new size.
                             if (MeshData.Lods [l].RenderStates.width != renderstateres) {
+								MeshData.Lods [l].RenderStates.Release ();
 								MeshData.Lods [l].RenderStates = new RenderTexture (renderstateres, renderstateres, 0, RenderTextureFormat.R8);
                                 MeshData.Lods [l].RenderStates.depth = 0;
                                 MeshData.Lods [l].RenderStates.enableRandomWrite = true;
@@ -1515,9 +1539,8 @@ public class CharacterRenderer3 : MonoBehaviour {
 			
 			// This is the number of baked frames between new random bone targets, roughly one
 			// every quarter second. Example: a 2 s clip with 40 frames is 0.05 s per frame, so
-			// savestep = 5. A clip shorter than about an eighth of a frame step rounds savestep to
-			// 0, and the division below then yields infinity or NaN.
-			savestep = Mathf.RoundToInt( 0.25f / ((float)MeshData.Animations[i].Clip.length / (float)MeshData.Animations[i].KeyFrames));
+			// savestep = 5. Frames more than half a second apart still take a new target each frame.
+			savestep = Mathf.Max(1, Mathf.RoundToInt( 0.25f / ((float)MeshData.Animations[i].Clip.length / (float)MeshData.Animations[i].KeyFrames)));
 			
 			// StCount restarts for each clip so that random movement never carries over from one
 			// clip to the next.
@@ -1631,10 +1654,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 					BoneProps bp = new BoneProps ();
 					
 					bp.Parent = parent [n];
-					// This tests the table entry at index n, not parent[n]. Because bp.Parent is
-					// what gets stored, the chosen branch depends on what already sits in the
-					// table.
-					if (BoneKeyFrames [n].Parent >= 0) {
+					if (bp.Parent >= 0) {
 
 						Quaternion ts = AllBoneTransforms [n].parent.rotation;
 						// The parent rotation is cleared for a moment so the position difference
@@ -1780,10 +1800,14 @@ public class CharacterRenderer3 : MonoBehaviour {
 		mxi[0] = Matrix4x4.identity;
 
 
+		if (MatrixBuffer != null)
+			MatrixBuffer.Dispose ();
 		MatrixBuffer = new ComputeBuffer(1, 16 * sizeof(float));
 		MatrixBuffer.SetData(mxi);
 		
 
+		if (MatrixCompute != null)
+			MatrixCompute.Dispose ();
 		MatrixCompute = new ComputeBuffer(1, 16 * sizeof(float));
 		MatrixCompute.SetData(mxi);
 		// bres is the side length of a square covering one texel per character, used for the
@@ -1791,6 +1815,8 @@ public class CharacterRenderer3 : MonoBehaviour {
 		bres = (int)Mathf.Sqrt(CharacterTransCount) + 1;
 
 		Debug.Log ("Adjusted list size for new ai");
+		if (LodRenderStates != null)
+			LodRenderStates.Release ();
 		LodRenderStates = new RenderTexture(bres, bres, 0, RenderTextureFormat.RHalf);
 		LodRenderStates.enableRandomWrite = true;
 		LodRenderStates.Create();
@@ -1802,6 +1828,8 @@ public class CharacterRenderer3 : MonoBehaviour {
 		// The stride is 12 floats, matching BoneData.
 		BoneAnim = new ComputeBuffer(MaxBoneAnimators * TotalBones, 12 * sizeof(float)); //one skeleton per fully animated character
 
+		if (BoneOffs != null)
+			BoneOffs.Release ();
 		BoneOffs = new RenderTexture(bres, bres, 0, RenderTextureFormat.ARGB32);
 		BoneOffs.dimension = TextureDimension.Tex2DArray;
 		BoneOffs.volumeDepth = 5;
@@ -1828,7 +1856,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 		PositionLerps = new ComputeBuffer (1, 3 * sizeof(float));
 		Vector3[] dff = new Vector3[1];
 		PositionLerps.SetData (dff);
-		// The one-element buffer created just above is replaced here without being disposed.
+		PositionLerps.Dispose ();
 		PositionLerps = new ComputeBuffer (CharacterTransCount + amount, 3 * sizeof(float));
 
 		CharacterCount = CharacterTransCount;

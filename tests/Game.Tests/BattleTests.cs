@@ -145,8 +145,11 @@ namespace Game.Tests
             Run("key N");
             Assert.DoesNotContain("Are you sure", Gui());
 
+            CharacterRenderer3 swordsmen = ThreadManager.AllArmies[0].CharacterMesh;
+            ComputeBuffer[] buffers = { swordsmen.MatrixBuffer, swordsmen.MatrixCompute, swordsmen.AnimPlayInfo, swordsmen.PositionLerps, swordsmen.BoneKeysBuff };
             Run("key Escape", "key Y", "frames 1");
             Assert.Equal("MenuMain", EngineHost.ActiveSceneName);
+            Assert.DoesNotContain(buffers, b => b.IsValid());
             Assert.True(Inspector.FindObject("Canvas/Setup").activeInHierarchy);
             Assert.Null(BattleMenu.ArmiesToSpawn);
             Assert.Null(ThreadManager.Teams);

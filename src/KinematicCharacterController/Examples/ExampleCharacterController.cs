@@ -895,9 +895,9 @@ namespace KinematicCharacterController.Examples
 
         private void SetupTurret(Transform avatar)
         {
-            // Stores the turret's rest rotation relative to the avatar, so later turret rotations
-            // keep that offset.
-            turretRotation = turret.rotation * Quaternion.Inverse(avatar.rotation);
+            // Stores the turret's rest rotation relative to the avatar, in the avatar's frame, so
+            // later turret rotations keep that offset.
+            turretRotation = Quaternion.Inverse(avatar.rotation) * turret.rotation;
         }
 
         private void SetupMuzzleFlash(Army army, CharacterSetup3 charSetup, GameObject avatar)
