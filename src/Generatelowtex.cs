@@ -116,7 +116,7 @@ public class GenerateLowTex : MonoBehaviour
                 shad = Shader.Find("Unlit/JustTexture");
                 cam.SetReplacementShader(shad, "RenderType");
                 cam.cullingMask = ~(1 << gameObject.layer);
-                Transform gameobj = transform.parent.parent;
+                Transform gameobj = par;
                 cam.Render();
                 CreateTwoD(rtex, tx, 0);
                 // Turning the root in steps of 90 degrees gives the four views. It is set back to
@@ -286,6 +286,8 @@ public class GenerateLowTex : MonoBehaviour
                     Billboard.sharedMaterial.SetTexture("colmap", cols);
                 }
                 par.position = Vector3.zero;
+                rtex.Release();
+                Destroy(cm);
             }
             if (!BillboardOnly)
             {

@@ -99,6 +99,12 @@ namespace Game.Tests
             Assert.Same(bake.nrm, bake.Billboard.sharedMaterial.GetTexture("_BumpMap"));
             Assert.True(Get<Animator>("Rig/Body").enabled);
             Assert.Single(Log.ToString().Split('\n'), l => l.StartsWith("World position is"));
+
+            // A mesh whose parent stands at the root turns that parent for the four views.
+            EngineHost.RegisterScene("LoneBody", () => { Play.Sandbox.Build(); GameObject.Find("Body").transform.SetParent(null); });
+            Run("scene LoneBody");
+            Assert.True(Get<GenerateLowTex>("Body/LowMesh").done);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
