@@ -107,6 +107,7 @@ public class VertexEdit : MonoBehaviour
                             {
                                 contains = true;
                                 VertsEdit[x].cubeids.Add(i);
+                                break;
                             }
                         }
 
@@ -138,6 +139,11 @@ public class VertexEdit : MonoBehaviour
 
                 for (int s = 0; s < VertsEdit.Count; s++)
                 {
+                    // A handle deleted in the editor leaves its vertices where they are.
+                    if (VertsEdit[s].CubeSelect == null)
+                    {
+                        continue;
+                    }
                     for (int i = 0; i < VertsEdit[s].cubeids.Count; i++)
                     {
                         // The handle's localPosition is written straight into mesh space; this
@@ -154,12 +160,15 @@ public class VertexEdit : MonoBehaviour
         }
         else
         {
-            // Turning EditVertex off destroys every handle and empties the list.
+            // Turning EditVertex off destroys every handle still there and empties the list.
             if (VertsEdit != null)
             {
                 for (int i = 0; i < VertsEdit.Count; i++)
                 {
-                    DestroyImmediate(VertsEdit[i].CubeSelect.gameObject);
+                    if (VertsEdit[i].CubeSelect != null)
+                    {
+                        DestroyImmediate(VertsEdit[i].CubeSelect.gameObject);
+                    }
                 }
                 VertsEdit.Clear();
             }

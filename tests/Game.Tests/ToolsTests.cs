@@ -79,9 +79,12 @@ namespace Game.Tests
             Run("frames 1");
             Assert.DoesNotContain(new Vector3(3, 3, 3), plainShared.vertices);
 
-            Run("set VertexEdit VertexEdit.EditVertex false", "frames 1");
+            // A handle deleted by hand leaves its vertices; the others still go when editing ends.
+            Object.DestroyImmediate(edit.VertsEdit[1].CubeSelect.gameObject);
+            Run("frames 1", "set VertexEdit VertexEdit.EditVertex false", "frames 1");
             Assert.Empty(edit.VertsEdit);
             Assert.Equal(0, edit.transform.childCount);
+            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]

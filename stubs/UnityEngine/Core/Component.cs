@@ -15,9 +15,17 @@ namespace UnityEngine
             m_GameObject = CoreEngine.s_NextOwner;
         }
 
+        // As in Unity, a destroyed component no longer reaches its GameObject.
         public GameObject gameObject
         {
-            get { return m_GameObject; }
+            get
+            {
+                if (m_Destroyed)
+                {
+                    throw new NullReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+                }
+                return m_GameObject;
+            }
         }
 
         public Transform transform
