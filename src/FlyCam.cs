@@ -121,6 +121,7 @@ public class FlyCam : MonoBehaviour {
 
 		else{
 			transform.eulerAngles = new Vector3(30, 0, 0);
+			GetRotation();
 			// With a blend factor of 0.99 the rotation offset takes almost the full current mouse
 			// delta straight away.
 			RotAdd.x = Mathf.Lerp(RotAdd.x, Input.GetAxis("Mouse X") * 0.5f, 0.99f);
@@ -478,7 +479,7 @@ public class FlyCam : MonoBehaviour {
 			}
 
 		    // Smooth the transition
-		    float currentHeight = Mathf.Lerp(transform.position.y, targetHeight, Time.deltaTime * ChosenSmooth);
+		    float currentHeight = Mathf.Lerp(transform.position.y, targetHeight, TimeUsed * ChosenSmooth);
 	
 		    // Control camera height
 		    transform.position = new Vector3(transform.position.x, currentHeight, transform.position.z);
@@ -588,14 +589,16 @@ public class FlyCam : MonoBehaviour {
 
 				RaycastHit hit = new RaycastHit();
 				// SelectCenter becomes the average of the ground points under both drag corners.
-				// If only the start ray hits, the start point alone is used.
+				// If only one ray hits, its point alone is used.
+				bool starthit = false;
 				if (Physics.Raycast(Camera.main.ScreenPointToRay((Vector3)mousestart), out hit, Mathf.Infinity)) {
 					SelectCenter = hit.point;
+					starthit = true;
 				}
 
 				hit = new RaycastHit();
 				if (Physics.Raycast(Camera.main.ScreenPointToRay((Vector3)Input.mousePosition), out hit, Mathf.Infinity)) {
-					SelectCenter = (SelectCenter + hit.point) * 0.5f;
+					SelectCenter = starthit ? (SelectCenter + hit.point) * 0.5f : hit.point;
 				}
 			}	
 			

@@ -188,6 +188,9 @@ namespace Game.Tests
             Assert.Equal(Get<Terrain>("Terrain").SampleHeight(cam.position) + 1, cam.position.y, 1);
             Run("down Q", "frames 60", "up Q");
             Assert.True(cam.position.y > 5);
+            // Paused, the camera flies on and still keeps above the ground.
+            Run("set Time.timeScale 0", "down E", "frames 240", "up E", "set Time.timeScale 1");
+            Assert.Equal(Get<Terrain>("Terrain").SampleHeight(cam.position) + 1, cam.position.y, 1);
 
             float yaw = cam.eulerAngles.y;
             Run("axis Mouse X 5", "frames 10", "axis Mouse X 0");
