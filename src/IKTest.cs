@@ -285,8 +285,8 @@ public class IKTest : MonoBehaviour
                         if (scaleHead && hasNeck)
                         {
                             // Resets the scale each frame before deciding whether to shrink again
-                            // below. This scale is only right when the original neck scale is one.
-                            neckBone.localScale = Vector3.one;
+                            // below.
+                            neckBone.localScale = originalHeadScale;
                         }
 
                         // An exact equality, so hips and legs only get the full correction once

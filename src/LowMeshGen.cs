@@ -27,6 +27,11 @@ public class LowMeshGen : MonoBehaviour
                 skinMesh.sharedMesh = BackUp;
             }
             GenerateLow = false;
+            // The renderer holds the backup again, so the last generated mesh is no longer used.
+            if (Generated != null)
+            {
+                DestroyImmediate(Generated);
+            }
             Generated = new Mesh();
             // The copy keeps the original's bind poses and settings. Only the geometry, weights,
             // normals and UVs below come from LowPoly.

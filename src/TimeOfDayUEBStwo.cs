@@ -16,7 +16,7 @@ public class TimeOfDayUEBStwo : MonoBehaviour
 
     /// <summary>
     /// Applies once at start only; toggling SetToNight later has no effect. Ambient colours are
-    /// scaled to 60% and fog to 80% of the horizon colour.
+    /// the sky-top, horizon and ground colours scaled to 60%, and fog is 80% of the horizon colour.
     /// </summary>
     private void Start()
     {
@@ -25,7 +25,7 @@ public class TimeOfDayUEBStwo : MonoBehaviour
             RenderSettings.skybox = NightMat;
             RenderSettings.ambientGroundColor = Ground * 0.6f;
             RenderSettings.ambientEquatorColor = SkyHorz * 0.6f;
-            RenderSettings.ambientSkyColor = SkyHorz * 0.6f;
+            RenderSettings.ambientSkyColor = SkyTop * 0.6f;
 
             if (Sun)
             {

@@ -32,7 +32,11 @@ public class UVScrollEdit : MonoBehaviour
             modifiedUVs[index] += UvOffSet;
             index++;
         }
-        // A fresh copy is made so the shared original asset keeps its UVs.
+        // A fresh copy is made so the shared original asset keeps its UVs; the last copy goes.
+        if (modifiedmesh != null)
+        {
+            DestroyImmediate(modifiedmesh);
+        }
         modifiedmesh = Instantiate(originalmesh);
         modifiedmesh.uv = modifiedUVs;
         gameObject.GetComponent<MeshFilter>().sharedMesh = modifiedmesh;

@@ -80,6 +80,7 @@ namespace Play
             day.Sun = sun.AddComponent<BGUEBSLight>();
             day.Lighting = lighting.AddComponent<UEBSTwoLighting>();
             day.SunCol = new Color(0.3f, 0.3f, 0.5f, 1);
+            day.SkyTop = new Color(0.02f, 0.02f, 0.1f, 1);
             day.SkyHorz = new Color(0.1f, 0.1f, 0.25f, 1);
             day.Ground = new Color(0.15f, 0.12f, 0.1f, 1);
 

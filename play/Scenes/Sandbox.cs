@@ -57,6 +57,7 @@ namespace Play
             day.Sun = sunLight;
             day.Lighting = twoLighting;
             day.SunCol = new Color(0.2f, 0.2f, 0.4f, 1);
+            day.SkyTop = new Color(0.02f, 0.02f, 0.1f, 1);
             day.SkyHorz = new Color(0.1f, 0.1f, 0.3f, 1);
             day.Ground = new Color(0.05f, 0.05f, 0.1f, 1);
         }

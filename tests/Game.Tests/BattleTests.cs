@@ -316,7 +316,7 @@ namespace Game.Tests
             Assert.Equal(0, water.position.y);
 
             TimeOfDayUEBStwo day = Get<TimeOfDayUEBStwo>("Lighting");
-            Assert.Equal(day.SkyHorz * 0.6f, RenderSettings.ambientSkyColor);
+            Assert.Equal(day.SkyTop * 0.6f, RenderSettings.ambientSkyColor);
             Assert.Equal(day.SunCol, Get<BGUEBSLight>("Sun").color);
             Assert.Equal(day.SkyHorz * 0.8f, Get<UEBSTwoLighting>("Lighting").FogColor);
 
