@@ -1849,7 +1849,7 @@ public class ThreadManager : MonoBehaviour
                 {
                     BattleOver = true;
                     if (TeamsDead < Teams.Count)
-                    ShadowLabel(new Rect((Screen.width / 2) - 200, (Screen.height / 2.6f), 800, 60), "Team " + (WinnerTeam + 1) + " (" + Teams[WinnerTeam].Armies[0].BattleUnitSetting.UnitName + ") Won!", 40);
+                        ShadowLabel(new Rect((Screen.width / 2) - 200, (Screen.height / 2.6f), 800, 60), "Team " + (WinnerTeam + 1) + " (" + Teams[WinnerTeam].Armies[0].BattleUnitSetting.UnitName + ") Won!", 40);
                 }
                 else
                 {
