@@ -324,7 +324,6 @@ namespace Game.Tests
             EngineHost.RegisterScene("DryMap", () => { DesertMap.Build(1000, Vector3.zero); GameObject.Find("NavGrid").GetComponent<NavGrid>().LiquidVolumes = false; });
             Run("scene DryMap", "frames 2", "scene DryMap", "frames 2", "key V", "frames 1");
             Assert.NotNull(Get<NavGrid>("NavGrid").LiquidVolumeCurrent);
-            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]

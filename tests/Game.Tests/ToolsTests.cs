@@ -79,7 +79,7 @@ namespace Game.Tests
             Run("frames 1");
             Assert.DoesNotContain(new Vector3(3, 3, 3), plainShared.vertices);
 
-            // A handle deleted by hand leaves its vertices; the others still go when editing ends.
+            // A handle deleted by hand is skipped; the others still go when editing ends.
             Object.DestroyImmediate(edit.VertsEdit[1].CubeSelect.gameObject);
             Run("frames 1", "set VertexEdit VertexEdit.EditVertex false", "frames 1");
             Assert.Empty(edit.VertsEdit);
