@@ -21,7 +21,7 @@ namespace Play
             GameObject logger = Scenes.Object("Logger");
             logger.AddComponent<WaterVol>().enabled = false;
             logger.AddComponent<FlyCamera>().enabled = false;
-            logger.AddComponent<jifdopsajifodpsa>();
+            logger.AddComponent<ScriptLister>();
 
             // A rig: root -> body (Animator) -> low mesh (GenerateLowTex) beside a billboard.
             GameObject root = Scenes.Object("Rig");

@@ -71,7 +71,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B1MenuArmiesSpawnWithTheirAmountsAndCustomStatsInFormation()
+        public void MenuArmiesSpawnWithTheirAmountsAndCustomStatsInFormation()
         {
             Menu();
             Run("click Canvas/Setup/Units", "select Canvas/Custom/AllUnits 1", "type Canvas/Custom/Health 500", "type Canvas/Custom/Damage 33",
@@ -115,7 +115,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B2KStartsTheBattleAndTheMusicAndTheWinCheckNamesTheWinner()
+        public void KStartsTheBattleAndTheMusicAndTheWinCheckNamesTheWinner()
         {
             Battle();
             Run("key K", "frames 1");
@@ -135,7 +135,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B3EscapeAsksYGoesBackToTheMenuForACleanSecondBattleAndLoReloads()
+        public void EscapeAsksYGoesBackToTheMenuForACleanSecondBattleAndLoReloads()
         {
             Menu();
             MenuBattle(100, 100);
@@ -169,7 +169,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B4FreeCameraMovesAtItsSpeedsTurnsKeepsAboveGroundAndGoesCinematic()
+        public void FreeCameraMovesAtItsSpeedsTurnsKeepsAboveGroundAndGoesCinematic()
         {
             Battle();
             Transform cam = Get<Transform>("MainCamera");
@@ -212,7 +212,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B5RtsDragSelectsRightClickOrdersATargetAndTheButtonsChangeTheOrder()
+        public void RtsDragSelectsRightClickOrdersATargetAndTheButtonsChangeTheOrder()
         {
             Battle();
             Run("key R");
@@ -252,7 +252,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B6GodPowersArePickedByWheelAndNumberAndAClickFiresFromTheCamera()
+        public void GodPowersArePickedByWheelAndNumberAndAClickFiresFromTheCamera()
         {
             Battle();
             Run("axis Mouse ScrollWheel 1", "frames 1", "axis Mouse ScrollWheel 0", "frames 1");
@@ -277,7 +277,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B7MusicAmbienceAndUnitSoundsFollowTheReadback()
+        public void MusicAmbienceAndUnitSoundsFollowTheReadback()
         {
             Battle();
             ThreadManager tm = Get<ThreadManager>("THREADMANAGE");
@@ -301,7 +301,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B8LiquidVolumesToggleTheEmitterAsksForARebuildWaterFollowsAndNightIsApplied()
+        public void LiquidVolumesToggleTheEmitterAsksForARebuildWaterFollowsAndNightIsApplied()
         {
             Battle();
             Run("set LiquidEmmitter LiquidEmmitter.UpdateDynamic true", "frames 2");
@@ -338,7 +338,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void B9TheAiDebugPickerPlacesItsCubesAndTheFreezeFlagsStopWhatTheyName()
+        public void TheAiDebugPickerPlacesItsCubesAndTheFreezeFlagsStopWhatTheyName()
         {
             Battle();
             ThreadManager tm = Get<ThreadManager>("THREADMANAGE");

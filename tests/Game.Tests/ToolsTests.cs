@@ -135,7 +135,7 @@ namespace Game.Tests
 
             string log = Log.ToString();
             Assert.Contains("scripts.length = 3", log);
-            Assert.Contains("mono[2] fullName = jifdopsajifodpsa, name = jifdopsajifodpsa, base type name = UnityEngine.MonoBehaviour", log);
+            Assert.Contains("mono[2] fullName = ScriptLister, name = ScriptLister, base type name = UnityEngine.MonoBehaviour", log);
             Match axes = Regex.Match(log, @"testfor.mag = ([\d.]+), testright.mag = ([\d.]+), testup.mag = ([\d.]+)");
             Assert.True(axes.Success);
             Assert.All(axes.Groups.Values.Skip(1), g => Assert.Equal(1, float.Parse(g.Value, CultureInfo.InvariantCulture), 4));

@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// A debug component that logs every MonoBehaviour on its GameObject once at start.
 /// </summary>
-public class jifdopsajifodpsa : MonoBehaviour {
+public class ScriptLister : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
