@@ -668,9 +668,9 @@ public class Army : MonoBehaviour
             // Projectile pool estimate. For example, 1000 units with range 50 gives a value of
             // 100. With burst 1, attack speed 1.5 and break time 0.8, the rate is 1 divided by
             // 1.9, about 0.53, so the pool grows by about 1000 plus 52.
-            float much= (((float)AttackRange / 500) * (float)ArmyCount);
+            float much= ((AttackRange / 500) * ArmyCount);
           
-            Projectile.PoolCount +=(int)(ArmyCount + ((float)much * BurstCount) * (1f/(AttackSpeed+(AttackBreakTime*0.5f))));
+            Projectile.PoolCount +=(int)(ArmyCount + (much * BurstCount) * (1f/(AttackSpeed+(AttackBreakTime*0.5f))));
         }
         CharacterSetup3 cs = CharacterMesh.gameObject.GetComponent<CharacterSetup3>();
 
@@ -682,78 +682,78 @@ public class Army : MonoBehaviour
         // stored as a (first reel index, entry count) pair that the shader uses to pick a clip.
         // The order is idle variants, combat idle, walk, jog, run, block, attacks, charge attacks,
         // deaths.
-        int StartFrame = 0;
-        int Frames = 0;
+        int ReelStart = 0;
+        int ReelCount = 0;
 
 
         for (int i = 0; i < Animations.Idle.Length; i++)
         {
-            Frames++;
+            ReelCount++;
             AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.Idle[i]].StartFrame, cs.MeshData.Animations[Animations.Idle[i]].EndFrame));
         }
 
 
         // With 3 idle clips, IdleV is (0, 3) and the combat idle entry goes to index 3.
-        Animations.IdleV = new Vector2(StartFrame, Frames);
-        StartFrame = Frames;
-        Frames = 0;
+        Animations.IdleV = new Vector2(ReelStart, ReelCount);
+        ReelStart = ReelCount;
+        ReelCount = 0;
      
 
 
         AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.IdleCombat].StartFrame, cs.MeshData.Animations[Animations.IdleCombat].EndFrame));
-        Animations.IdleCombatV = new Vector2(StartFrame, 1);
-        StartFrame += 1;
-        Frames = 0;
+        Animations.IdleCombatV = new Vector2(ReelStart, 1);
+        ReelStart += 1;
+        ReelCount = 0;
 
         AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.Walk].StartFrame, cs.MeshData.Animations[Animations.Walk].EndFrame));
-        Animations.WalkV = new Vector2(StartFrame, 1);
-        StartFrame += 1;
-        Frames = 0;
+        Animations.WalkV = new Vector2(ReelStart, 1);
+        ReelStart += 1;
+        ReelCount = 0;
 
         AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.Jog].StartFrame, cs.MeshData.Animations[Animations.Jog].EndFrame));
-        Animations.JogkV = new Vector2(StartFrame, 1);
-        StartFrame += 1;
-        Frames = 0;
+        Animations.JogkV = new Vector2(ReelStart, 1);
+        ReelStart += 1;
+        ReelCount = 0;
 
         AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.Run].StartFrame, cs.MeshData.Animations[Animations.Run].EndFrame));
-        Animations.RunV = new Vector2(StartFrame, 1);
-        StartFrame += 1;
-        Frames = 0;
+        Animations.RunV = new Vector2(ReelStart, 1);
+        ReelStart += 1;
+        ReelCount = 0;
 
        
         AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.Block].StartFrame, cs.MeshData.Animations[Animations.Block].EndFrame));
     
-        Animations.BlockV = new Vector2(StartFrame, 1);
-        StartFrame += 1;
+        Animations.BlockV = new Vector2(ReelStart, 1);
+        ReelStart += 1;
 
-        Frames = 0;
+        ReelCount = 0;
 
         for (int i = 0; i < Animations.Attacks.Length; i++)
         {
-            Frames++;
+            ReelCount++;
             AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.Attacks[i]].StartFrame, cs.MeshData.Animations[Animations.Attacks[i]].EndFrame));
         }
-        Animations.AttackV = new Vector2(StartFrame, Frames);
-        StartFrame += Frames;
-        Frames = 0;
+        Animations.AttackV = new Vector2(ReelStart, ReelCount);
+        ReelStart += ReelCount;
+        ReelCount = 0;
 
         
         for (int i = 0; i < Animations.ChargeAttacks.Length; i++)
         {
-            Frames++;
+            ReelCount++;
             AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.ChargeAttacks[i]].StartFrame, cs.MeshData.Animations[Animations.ChargeAttacks[i]].EndFrame));
         }
-        Animations.ChargeAttackV = new Vector2(StartFrame, Frames);
-        StartFrame += Frames;
-        Frames = 0;
+        Animations.ChargeAttackV = new Vector2(ReelStart, ReelCount);
+        ReelStart += ReelCount;
+        ReelCount = 0;
 
 
         for (int i = 0; i < Animations.Deaths.Length; i++)
         {
-            Frames++;
+            ReelCount++;
             AnimReel.Add(new Vector2(cs.MeshData.Animations[Animations.Deaths[i]].StartFrame, cs.MeshData.Animations[Animations.Deaths[i]].EndFrame));
         }
-        Animations.DeathsV = new Vector2(StartFrame, Frames);
+        Animations.DeathsV = new Vector2(ReelStart, ReelCount);
         // Eight bytes per entry, one Vector2 of start and end frame per clip.
         Reel = new ComputeBuffer(AnimReel.Count, 8);
         Reel.SetData(AnimReel);
@@ -976,7 +976,7 @@ public class Army : MonoBehaviour
 
             // Square texture side that is just big enough for all ai: 1000 ai give 32 by 32, which
             // is 1024 cells. Six depth slices hold the per-ai properties.
-            renderstateres = (int)Mathf.Sqrt((float)AllGpuAi.Count) + 1;
+            renderstateres = (int)Mathf.Sqrt(AllGpuAi.Count) + 1;
 
             if (AiHalfProps != null)
             {
@@ -1327,14 +1327,12 @@ public class Army : MonoBehaviour
                     GpuAiCompute.SetInt("BurstAmount", BurstCount);
                     GpuAiCompute.SetVector("StartForward", transform.forward.normalized);
 
-                    Vector2 moveTest = new Vector2(transform.forward.x, transform.forward.z);
-
                    
-                    GpuAiCompute.SetVector("MoveTest", moveTest);
+                    GpuAiCompute.SetVector("MoveTest", new Vector2(transform.forward.x, transform.forward.z));
 
                     if (ThreadManager.Teams != null)
                     {
-                        GpuAiCompute.SetFloat("teamcount", (float)ThreadManager.Teams.Count);
+                        GpuAiCompute.SetFloat("teamcount", ThreadManager.Teams.Count);
                     }
 
                     GpuAiCompute.SetInt("TotalAi", AllGpuAi.Count);
@@ -1623,7 +1621,7 @@ public class Army : MonoBehaviour
         else if (getfarthest)
         {
             getfarthest = false;
-            float trackers = 0;
+            float pairdist = 0;
             // Half the formation diagonal is approximated from the count, spacing and the more
             // elongated side of RankShape. With 400 units, spacing 1 and shape 1, this gives 10
             // times 0.8, which is 8.
@@ -1632,13 +1630,13 @@ public class Army : MonoBehaviour
             {
                 if (ThreadManager.AllArmies[i].Team != Team)
                 {
-                    trackers = (Mathf.Sqrt(ThreadManager.AllArmies[i].ArmyCount) * 0.5f * ThreadManager.AllArmies[i].Spacing) * (Mathf.Max(ThreadManager.AllArmies[i].RankShape, 1 / ThreadManager.AllArmies[i].RankShape) * 0.8f);
-                    Debug.Log("Rank distance add " + trackers);
-                    trackers += Vector3.Distance(ThreadManager.AllArmies[i].transform.position, transform.position);
-                    trackers += mdist;
+                    pairdist = (Mathf.Sqrt(ThreadManager.AllArmies[i].ArmyCount) * 0.5f * ThreadManager.AllArmies[i].Spacing) * (Mathf.Max(ThreadManager.AllArmies[i].RankShape, 1 / ThreadManager.AllArmies[i].RankShape) * 0.8f);
+                    Debug.Log("Rank distance add " + pairdist);
+                    pairdist += Vector3.Distance(ThreadManager.AllArmies[i].transform.position, transform.position);
+                    pairdist += mdist;
                     // FarthestArmies is static: it takes the largest span over all enemy pairs of
                     // this battle, and ThreadManager.OnDestroy resets it for the next one.
-                    FarthestArmies = Mathf.Max(FarthestArmies, trackers);
+                    FarthestArmies = Mathf.Max(FarthestArmies, pairdist);
                 }
             }
             Debug.Log("Farthest army distance " + FarthestArmies);
@@ -1665,10 +1663,10 @@ public class Army : MonoBehaviour
         // The units per row are the square root of the count, scaled by RankShape. A new row
         // starts after Lvl plus 1 units, because spwn is compared with greater-than after it is
         // incremented. With 100 units and shape 1, Lvl is 10, so rows hold 11.
-        int Lvl = (int)(Mathf.Max(1f, Mathf.Round((Mathf.Sqrt((float)ArmyCount)))) * RankShape);
+        int Lvl = (int)(Mathf.Max(1f, Mathf.Round((Mathf.Sqrt(ArmyCount)))) * RankShape);
         // Starts half a row to the right so the formation is centred on the transform, then walks
         // left.
-        Vector3 oldp = transform.position + transform.right * Spacing * (float)Lvl * 0.5f;
+        Vector3 oldp = transform.position + transform.right * Spacing * Lvl * 0.5f;
         Vector3 p = oldp;
 
         Vector3 dir = transform.forward;
@@ -1883,8 +1881,8 @@ public class Army : MonoBehaviour
     {
         // The editor preview uses the square root without RankShape inside Lvl, so its box can
         // differ from the layout SpawnArmy actually produces.
-        int Lvl = (int)Mathf.Max(1f, Mathf.Round((Mathf.Sqrt((float)ArmyCount))));
-        Vector3 p = transform.position - transform.forward * ((((float)Lvl) * Spacing) / RankShape) * 0.5f;
+        int Lvl = (int)Mathf.Max(1f, Mathf.Round((Mathf.Sqrt(ArmyCount))));
+        Vector3 p = transform.position - transform.forward * ((Lvl * Spacing) / RankShape) * 0.5f;
 
         if (CubeWire == null)
         {
