@@ -1,4 +1,4 @@
-// Animation set handed to a HandState; the hand states are empty in the first commit.
+// Animation set handed to a HandState; the hand states do not read it.
 public class AnimationDetails
 {
 }

@@ -377,7 +377,7 @@ public class CharacterAnimator : MonoBehaviour {
                     // Rate is scaled by clip length over keyframe count. E.g. a 1 s clip with 30
                     // keyframes: 1/30*10 = 0.33, times playSpeed 1 and idleSpeedMult 1 gives speed
                     // 0.33.
-                    animator.speed = playSpeed * idleSpeedMult * ((characterMesh.Animations[num].Clip.length / (float)characterMesh.Animations[num].KeyFrames) * 10);
+                    animator.speed = playSpeed * idleSpeedMult * ((characterMesh.Animations[num].Clip.length / characterMesh.Animations[num].KeyFrames) * 10);
 
                     break;
 
@@ -398,7 +398,7 @@ public class CharacterAnimator : MonoBehaviour {
                     hasAnim = true;
                     curAnim = GetAnimation(animationList.IdleCombat, out num);
 
-                    animator.speed = playSpeed * idleSpeedMult * ((characterMesh.Animations[num].Clip.length / (float)characterMesh.Animations[num].KeyFrames) * 10);
+                    animator.speed = playSpeed * idleSpeedMult * ((characterMesh.Animations[num].Clip.length / characterMesh.Animations[num].KeyFrames) * 10);
 
                     break;
 
@@ -410,7 +410,7 @@ public class CharacterAnimator : MonoBehaviour {
                         {
                             // Same scaling as a fresh walk, but using the clip already playing, so
                             // a change in playSpeed takes effect mid-cycle.
-                            animator.speed = playSpeed * walkSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / (float)characterMesh.Animations[torsoAnimationInt].KeyFrames) * 9);
+                            animator.speed = playSpeed * walkSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / characterMesh.Animations[torsoAnimationInt].KeyFrames) * 9);
                             break;
                         }
                     }
@@ -418,7 +418,7 @@ public class CharacterAnimator : MonoBehaviour {
                     hasAnim = true;
                     curAnim = GetAnimation(animationList.Walk, out num);
 
-                    animator.speed = playSpeed * walkSpeedMult * ((characterMesh.Animations[num].Clip.length / (float)characterMesh.Animations[num].KeyFrames) * 9);
+                    animator.speed = playSpeed * walkSpeedMult * ((characterMesh.Animations[num].Clip.length / characterMesh.Animations[num].KeyFrames) * 9);
 
                     break;
 
@@ -430,7 +430,7 @@ public class CharacterAnimator : MonoBehaviour {
                         {
                             // The jog factor is 6.5 * 1.1 = 7.15 per keyframe-length unit; walk
                             // uses 9, run 5, strafes 20.
-                            animator.speed = playSpeed * jogSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / (float)characterMesh.Animations[torsoAnimationInt].KeyFrames) * 6.5f * 1.1f);
+                            animator.speed = playSpeed * jogSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / characterMesh.Animations[torsoAnimationInt].KeyFrames) * 6.5f * 1.1f);
                             break;
                         }
                     }
@@ -438,7 +438,7 @@ public class CharacterAnimator : MonoBehaviour {
                     hasAnim = true;
                     curAnim = GetAnimation(animationList.Jog, out num);
 
-                    animator.speed = playSpeed * jogSpeedMult * ((characterMesh.Animations[num].Clip.length / (float)characterMesh.Animations[num].KeyFrames) * 6.5f * 1.1f);
+                    animator.speed = playSpeed * jogSpeedMult * ((characterMesh.Animations[num].Clip.length / characterMesh.Animations[num].KeyFrames) * 6.5f * 1.1f);
                     break;
 
                 case AnimationState.Run:
@@ -447,7 +447,7 @@ public class CharacterAnimator : MonoBehaviour {
                     {
                         if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1 - Time.deltaTime / animator.GetCurrentAnimatorStateInfo(0).length)
                         {
-                            animator.speed = playSpeed * runSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / (float)characterMesh.Animations[torsoAnimationInt].KeyFrames) * 5);
+                            animator.speed = playSpeed * runSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / characterMesh.Animations[torsoAnimationInt].KeyFrames) * 5);
                             break;
                         }
                     }
@@ -455,7 +455,7 @@ public class CharacterAnimator : MonoBehaviour {
                     hasAnim = true;
                     curAnim = GetAnimation(animationList.Run, out num);
 
-                    animator.speed = playSpeed * runSpeedMult * ((characterMesh.Animations[num].Clip.length / (float)characterMesh.Animations[num].KeyFrames) * 5);
+                    animator.speed = playSpeed * runSpeedMult * ((characterMesh.Animations[num].Clip.length / characterMesh.Animations[num].KeyFrames) * 5);
 
                     break;
 
@@ -465,7 +465,7 @@ public class CharacterAnimator : MonoBehaviour {
                     {
                         if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1 - Time.deltaTime / animator.GetCurrentAnimatorStateInfo(0).length)
                         {
-                            animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / (float)characterMesh.Animations[torsoAnimationInt].KeyFrames) * 20);
+                            animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / characterMesh.Animations[torsoAnimationInt].KeyFrames) * 20);
                             break;
                         }
                     }
@@ -473,7 +473,7 @@ public class CharacterAnimator : MonoBehaviour {
                     hasAnim = true;
                     curAnim = GetAnimation(animationList.strafeLeft, out num);
 
-                    animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[num].Clip.length / (float)characterMesh.Animations[num].KeyFrames) * 20);
+                    animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[num].Clip.length / characterMesh.Animations[num].KeyFrames) * 20);
 
                     break;
 
@@ -483,7 +483,7 @@ public class CharacterAnimator : MonoBehaviour {
                     {
                         if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1 - Time.deltaTime / animator.GetCurrentAnimatorStateInfo(0).length)
                         {
-                            animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / (float)characterMesh.Animations[torsoAnimationInt].KeyFrames) * 20);
+                            animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / characterMesh.Animations[torsoAnimationInt].KeyFrames) * 20);
                             break;
                         }
                     }
@@ -491,7 +491,7 @@ public class CharacterAnimator : MonoBehaviour {
                     hasAnim = true;
                     curAnim = GetAnimation(animationList.strafeRight, out num);
 
-                    animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[num].Clip.length / (float)characterMesh.Animations[num].KeyFrames) * 20);
+                    animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[num].Clip.length / characterMesh.Animations[num].KeyFrames) * 20);
 
                     break;
 
@@ -501,7 +501,7 @@ public class CharacterAnimator : MonoBehaviour {
                     {
                         if (animator.GetCurrentAnimatorStateInfo(0).normalizedTime < 1 - Time.deltaTime / animator.GetCurrentAnimatorStateInfo(0).length)
                         {
-                            animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / (float)characterMesh.Animations[torsoAnimationInt].KeyFrames) * 20);
+                            animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[torsoAnimationInt].Clip.length / characterMesh.Animations[torsoAnimationInt].KeyFrames) * 20);
                             break;
                         }
                     }
@@ -509,7 +509,7 @@ public class CharacterAnimator : MonoBehaviour {
                     hasAnim = true;
                     curAnim = GetAnimation(animationList.strafeBack, out num);
 
-                    animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[num].Clip.length / (float)characterMesh.Animations[num].KeyFrames) * 20);
+                    animator.speed = playSpeed * strafeSpeedMult * ((characterMesh.Animations[num].Clip.length / characterMesh.Animations[num].KeyFrames) * 20);
 
                     break;
 

@@ -457,7 +457,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 			return;
 		AwakeDone = true;
 
-		EmptyPlayerAvatar = (GameObject)Instantiate (gameObject);
+		EmptyPlayerAvatar = Instantiate (gameObject);
 		EmptyPlayerAvatar.transform.position = transform.position;
 
 		CharacterRenderer3 crz = EmptyPlayerAvatar.GetComponent<CharacterRenderer3>();
@@ -469,19 +469,19 @@ public class CharacterRenderer3 : MonoBehaviour {
 		// three ids are kept, so the last entry is just padding at the end of the list.
 		if(!BattleMenu.InMainMenu) {
 			if (cs1.MeshData.FallAnimation.Clip != null) {
-				CharacterSetup3.AnimationData oaad = cs1.MeshData.FallAnimation;
-				AddArrayItem(ref cs1.MeshData.Animations, ref oaad);
+				CharacterSetup3.AnimationData fallanim = cs1.MeshData.FallAnimation;
+				AddArrayItem(ref cs1.MeshData.Animations, ref fallanim);
 				FallAnimId = cs1.MeshData.Animations.Length - 1;
-				CharacterSetup3.AnimationData oaad2 = cs1.MeshData.TumbleAnimation;
-				AddArrayItem(ref cs1.MeshData.Animations, ref oaad2);
+				CharacterSetup3.AnimationData tumbleanim = cs1.MeshData.TumbleAnimation;
+				AddArrayItem(ref cs1.MeshData.Animations, ref tumbleanim);
 				TumbleAnimId = cs1.MeshData.Animations.Length - 1;
-				CharacterSetup3.AnimationData oaad3 = cs1.MeshData.FallGetUp;
-				AddArrayItem(ref cs1.MeshData.Animations, ref oaad3);
+				CharacterSetup3.AnimationData getupanim = cs1.MeshData.FallGetUp;
+				AddArrayItem(ref cs1.MeshData.Animations, ref getupanim);
 				GetUpAnimId = cs1.MeshData.Animations.Length - 1;
 
 
-				CharacterSetup3.AnimationData oaad4 = cs1.MeshData.FallAnimation;
-				AddArrayItem(ref cs1.MeshData.Animations, ref oaad4);
+				CharacterSetup3.AnimationData fallanim2 = cs1.MeshData.FallAnimation;
+				AddArrayItem(ref cs1.MeshData.Animations, ref fallanim2);
 			}
 		}
 		// The clone's renderer and setup components are disabled, and then destroyed further down,
@@ -511,7 +511,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 			boundss.extents = new Vector3(20f, 20f, 20f);
 			skmz[i].localBounds = boundss;
 
-			bool aid = false;
+			bool keep = false;
 			for(int u = 0; u < csz.MeshData.Lods.Length; u++) {
 				// Only meshes from LODs with no minimum distance are kept on the avatar, and those
 				// of any LOD past the first are hidden; every other skinned mesh object is
@@ -523,13 +523,13 @@ public class CharacterRenderer3 : MonoBehaviour {
 							csz.MeshData.Lods[u].SkinnedMeshes [k].enabled = false;
 
 						if(skmz[i] == csz.MeshData.Lods[u].SkinnedMeshes[k])
-							aid = true;
+							keep = true;
 					}
 				}
 			}
 
 
-			if(!aid) {
+			if(!keep) {
 				Destroy(skmz[i].gameObject);
 			}
 		}
@@ -688,9 +688,9 @@ public class CharacterRenderer3 : MonoBehaviour {
 
 				MeshData.Lods [i].Meshes [g].GeneratedMesh = new Mesh ();
 
-				Mesh saveme = new Mesh ();
+				Mesh bakedmesh = new Mesh ();
 				if (MeshData.Lods [i].SkinnedMeshes [g].bones.Length != 0) {
-					MeshData.Lods [i].SkinnedMeshes [g].BakeMesh (saveme);
+					MeshData.Lods [i].SkinnedMeshes [g].BakeMesh (bakedmesh);
 				} else {
 					// A mesh without bones is baked through CombineMeshes using its own transform,
 					// which puts its vertices in world space like the skinned ones.
@@ -699,10 +699,10 @@ public class CharacterRenderer3 : MonoBehaviour {
 					coins [0].mesh = MeshData.Lods [i].SkinnedMeshes [g].sharedMesh;
 					coins [0].transform = MeshData.Lods [i].SkinnedMeshes [g].gameObject.transform.localToWorldMatrix;
 
-					saveme.CombineMeshes (coins);
+					bakedmesh.CombineMeshes (coins);
 
 				}
-				MeshData.Lods [i].Meshes [g].GeneratedMesh = saveme;
+				MeshData.Lods [i].Meshes [g].GeneratedMesh = bakedmesh;
 				MeshData.Lods[i].Meshes[g].GeneratedMesh.boneWeights = null;
 
 
@@ -884,10 +884,10 @@ public class CharacterRenderer3 : MonoBehaviour {
 		bonememory += (TotalBones * 48);
 
 
-		Debug.Log (((Object)transform).name + " BONE COUNT FOR " + TotalBones + " Total mem " + bonememory);
+		Debug.Log (transform.name + " BONE COUNT FOR " + TotalBones + " Total mem " + bonememory);
 
-		int nnn = 0;
-		int nm = (AllBoneTransforms.Count);
+		int srcbone = 0;
+		int bonecount = (AllBoneTransforms.Count);
 
 		Poses = new Vector3[AllBoneTransforms.Count];
 		bfor = new Vector3[AllBoneTransforms.Count];
@@ -908,21 +908,21 @@ public class CharacterRenderer3 : MonoBehaviour {
 
 		}
 
-		// nnn wraps at nm, but nm equals TotalBones, so every bone maps to itself.
+		// srcbone wraps at bonecount, but bonecount equals TotalBones, so every bone maps to itself.
 		for (int u = 0; u < TotalBones; u++) {
 
-			SkeletonBase [u].BonePos = Poses [nnn];
+			SkeletonBase [u].BonePos = Poses [srcbone];
 			
-			SkeletonBase [u].BoneFor = bfor [nnn];
+			SkeletonBase [u].BoneFor = bfor [srcbone];
 			
-			SkeletonBase [u].BoneRight = br [nnn];
+			SkeletonBase [u].BoneRight = br [srcbone];
 			
-			SkeletonBase [u].BoneUp = bup [nnn];
+			SkeletonBase [u].BoneUp = bup [srcbone];
 			
-			nnn++;
+			srcbone++;
 
-			if ( nnn >= nm) {
-				nnn = 0;
+			if ( srcbone >= bonecount) {
+				srcbone = 0;
 			}
 		}
 
@@ -1065,21 +1065,21 @@ public class CharacterRenderer3 : MonoBehaviour {
 
 			lastmip = ThreadManager.characterMipBias;
 
-			Debug.Log ("Changed character mip " + ((Object)transform).name);
+			Debug.Log ("Changed character mip " + transform.name);
 
 			for (int i = 0; i < MeshData.Lods.Length; i++) {
 				for (int g = 0; g < MeshData.Lods[i].Meshes.Length; g++) {
 					for (int mats = 0; mats < MeshData.Lods[i].Meshes[g].Materials.Length; mats++) {
 
 						
-						if (((Material) MeshData.Lods[i].Meshes[g].Materials[mats]).mainTexture != null && MeshData.Lods[i].Meshes[g].Materials[mats].HasProperty("_Thingy") ) {
+						if (MeshData.Lods[i].Meshes[g].Materials[mats].mainTexture != null && MeshData.Lods[i].Meshes[g].Materials[mats].HasProperty("_Thingy") ) {
 							if (MeshData.Lods[i].Meshes[g].Materials[mats].GetFloat ("_Thingy") > 0)
 								MeshData.Lods[i].Meshes[g].Materials[mats].mainTexture.mipMapBias = 0f;
 							else
-								MeshData.Lods[i].Meshes[g].Materials[mats].mainTexture.mipMapBias = (float)ThreadManager.characterMipBias;
+								MeshData.Lods[i].Meshes[g].Materials[mats].mainTexture.mipMapBias = ThreadManager.characterMipBias;
 						}
 						if (MeshData.Lods[i].Meshes[g].Materials[mats].GetTexture ("_BumpMap") != null)
-							MeshData.Lods[i].Meshes[g].Materials[mats].GetTexture ("_BumpMap").mipMapBias = (float)ThreadManager.characterMipBias;
+							MeshData.Lods[i].Meshes[g].Materials[mats].GetTexture ("_BumpMap").mipMapBias = ThreadManager.characterMipBias;
 						
 					}
 
@@ -1183,7 +1183,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 				LodCompute.SetBuffer (4, "AnimPlayInfo", AnimPlayInfo);
 				
 				LodDispatches = 0;
-				Setanimbuffer ();
+				CopyProcessCount ();
 				CurrentLod++;
 	
 				LodCompute.SetInt ("CurrentLod", CurrentLod);
@@ -1194,8 +1194,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 				LodCompute.SetTexture(4, "LodRenderState", LodRenderStates);
 				LodCompute.SetTexture(0, "LodRenderState", LodRenderStates);
 				// Kernel 4 runs in groups of 64, with one extra group as headroom.
-				int totalrez = Mathf.CeilToInt(CharacterTransCount / 64f) + 1;
-				LodCompute.Dispatch (4, totalrez, 1, 1);
+				LodCompute.Dispatch (4, Mathf.CeilToInt(CharacterTransCount / 64f) + 1, 1, 1);
 
 				for (int l = 0; l < MeshData.Lods.Length; l++) {
 					LodDispatches++;
@@ -1254,7 +1253,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 					LodCompute.SetFloat ("SkelDistance", SkelDistance);
 
 					if(!ThreadManager.freezeAll&&!ThreadManager.freezeLod)
-					LodCompute.Dispatch (0, Mathf.CeilToInt (CharacterTransCount / (float)32), 1, 1);
+					LodCompute.Dispatch (0, Mathf.CeilToInt (CharacterTransCount / 32f), 1, 1);
 
 					for (int n = 0; n < MeshData.Lods [l].Meshes.Length; n++) {
 						// The indirect argument buffers are created once per mesh. args holds
@@ -1266,16 +1265,16 @@ public class CharacterRenderer3 : MonoBehaviour {
 							for (int ian = 0; ian < args.Length; ian++) {
 								args [ian] = 0;
 							}
-							args [4] = (uint)0; //start
+							args [4] = 0u; //start
 							
 							for (int a = 0; a < MeshData.Lods [l].Meshes [n].ArgBuff.Length; a++) {
 								// The initial arguments always come from submesh 0, but kernel 1
 								// is given the real submesh values through indexcount, indexstart
 								// and vertbase.
-								args [0] = (uint)MeshData.Lods [l].Meshes [n].GeneratedMesh.GetIndexCount (0);
-								args [1] = (uint)0;
-								args [2] = (uint)MeshData.Lods [l].Meshes [n].GeneratedMesh.GetIndexStart (0);
-								args [3] = (uint)MeshData.Lods [l].Meshes [n].GeneratedMesh.GetBaseVertex (0);
+								args [0] = MeshData.Lods [l].Meshes [n].GeneratedMesh.GetIndexCount (0);
+								args [1] = 0u;
+								args [2] = MeshData.Lods [l].Meshes [n].GeneratedMesh.GetIndexStart (0);
+								args [3] = MeshData.Lods [l].Meshes [n].GeneratedMesh.GetBaseVertex (0);
 								
 								if(MeshData.Lods [l].Meshes [n].ArgBuff[a] != null)
 									MeshData.Lods [l].Meshes [n].ArgBuff[a].Dispose();
@@ -1381,8 +1380,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 						SkinCompute.SetVector ("BoneTestPos", BoneMoveOffset);
 
 						Quaternion qo = Quaternion.Euler (BoneRotOffset);
-						Vector4 rotq = new Vector4(qo.x, qo.y, qo.z, qo.w);
-						SkinCompute.SetVector ("QuatOffset", rotq);
+						SkinCompute.SetVector ("QuatOffset", new Vector4(qo.x, qo.y, qo.z, qo.w));
 
 						SkinCompute.SetBuffer (0, "ai", Army.AllAi);
 						SkinCompute.SetVector ("CamDir", Camera.main.transform.forward.normalized);
@@ -1396,9 +1394,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 						SkinCompute.SetFloat ("AnimDist", AnimationDistance);
 						SkinCompute.SetInt ("MaxBoneAnims", MaxBoneAnimators);
 
-						int sknds = Mathf.CeilToInt (CharacterTransCount / (float)32);
-
-						SkinCompute.Dispatch (0, sknds, 1, 1);
+						SkinCompute.Dispatch (0, Mathf.CeilToInt (CharacterTransCount / 32f), 1, 1);
 					}
 
 				}
@@ -1477,10 +1473,10 @@ public class CharacterRenderer3 : MonoBehaviour {
 
 		// Reading the counter back waits for the GPU, so this is only meant for debugging.
 		if (GetRenderCount) {
-			int[] dt = new int[1];
+			int[] cnt = new int[1];
 
-			CountBuffMat.GetData (dt);
-			Debug.Log ("Render Count is " + dt [0]);
+			CountBuffMat.GetData (cnt);
+			Debug.Log ("Render Count is " + cnt [0]);
 		}
 	}
 
@@ -1540,7 +1536,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 			// This is the number of baked frames between new random bone targets, roughly one
 			// every quarter second. Example: a 2 s clip with 40 frames is 0.05 s per frame, so
 			// savestep = 5. Frames more than half a second apart still take a new target each frame.
-			savestep = Mathf.Max(1, Mathf.RoundToInt( 0.25f / ((float)MeshData.Animations[i].Clip.length / (float)MeshData.Animations[i].KeyFrames)));
+			savestep = Mathf.Max(1, Mathf.RoundToInt( 0.25f / (MeshData.Animations[i].Clip.length / MeshData.Animations[i].KeyFrames)));
 			
 			// StCount restarts for each clip so that random movement never carries over from one
 			// clip to the next.
@@ -1749,12 +1745,10 @@ public class CharacterRenderer3 : MonoBehaviour {
 
 
 	/// <summary>
-	/// Only copies the processed count into the completed count; the GPU buffers are not touched.
+	/// Copies the processed count into the completed count.
 	/// </summary>
-	void Setanimbuffer() {
-		int amount = ProcessCount;
-
-		CompleteCount = amount;
+	void CopyProcessCount() {
+		CompleteCount = ProcessCount;
 	}
 
 	/// <summary>
@@ -1854,8 +1848,7 @@ public class CharacterRenderer3 : MonoBehaviour {
 		if (PositionLerps != null)
 			PositionLerps.Dispose ();
 		PositionLerps = new ComputeBuffer (1, 3 * sizeof(float));
-		Vector3[] dff = new Vector3[1];
-		PositionLerps.SetData (dff);
+		PositionLerps.SetData (new Vector3[1]);
 		PositionLerps.Dispose ();
 		PositionLerps = new ComputeBuffer (CharacterTransCount + amount, 3 * sizeof(float));
 
