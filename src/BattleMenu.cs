@@ -87,14 +87,13 @@ public class BattleMenu : MonoBehaviour
     public static bool DidBattle=false;
     private MapArmy NewArmy(Army army, bool IsCustom, UnitCustom.CustomStats customArmy)
     {
-        MapArmy NewArmy = new MapArmy()
+        return new MapArmy()
         {
             army = army,
             IsCustom = IsCustom,
             CustomArmy = customArmy
 
         };
-        return NewArmy;
     }
     private float curzoom;
     private float lastzoom;

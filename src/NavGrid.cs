@@ -248,7 +248,7 @@ public class NavGrid : MonoBehaviour
             // Percentage of the initial bake, measured against the same 80% threshold. Max(1, ...)
             // keeps it at 1% or more before any search. For example, with FarthestArmies 500 and
             // 200 searched, 200 / 400 gives 50%.
-            int pct = (int)Mathf.Min(100, Mathf.Max(1, pathdistancesearched) / (float)(Army.FarthestArmies * .8f) * 100);
+            int pct = (int)Mathf.Min(100, Mathf.Max(1, pathdistancesearched) / (Army.FarthestArmies * .8f) * 100);
             if (pct < 100)
             {
                 // The shared skin's font size is restored after the label because GUI.skin is
@@ -524,10 +524,10 @@ public class NavGrid : MonoBehaviour
     {
         // The gizmo outlines the grid's extent in the editor only; it has no effect at runtime.
         float g = (Size) - 1;
-        Vector3 gpos = transform.position;
-        gpos.x += (Size * .5f - 1) * GridWidth;
-        gpos.z += (Size * .5f - 1) * GridWidth;
-        Gizmos.DrawWireCube(gpos, new Vector3(GridWidth * g, .001f, GridWidth * g));
+        Vector3 center = transform.position;
+        center.x += (Size * .5f - 1) * GridWidth;
+        center.z += (Size * .5f - 1) * GridWidth;
+        Gizmos.DrawWireCube(center, new Vector3(GridWidth * g, .001f, GridWidth * g));
     }
     public static int GetGrid(Vector3 pos)
     {
@@ -753,10 +753,10 @@ public class NavGrid : MonoBehaviour
 
                                         LiquidPhysics.SetFloat("LakeHeight", LiquidEmmitters[i].transform.position.y);
                                         LiquidPhysics.SetVector("LakeColor", LiquidEmmitters[i].ColorClarity);
-                                        Vector3 pckh = LiquidEmmitters[i].transform.position; 
-                                        pckh.x -= (LiquidEmmitters[i].LakeDimmensions.x * .5f);
-                                        pckh.z -= (LiquidEmmitters[i].LakeDimmensions.y * .5f);
-                                        LiquidPhysics.SetVector("LakeCorner", pckh-gpos);
+                                        Vector3 lakeCorner = LiquidEmmitters[i].transform.position; 
+                                        lakeCorner.x -= (LiquidEmmitters[i].LakeDimmensions.x * .5f);
+                                        lakeCorner.z -= (LiquidEmmitters[i].LakeDimmensions.y * .5f);
+                                        LiquidPhysics.SetVector("LakeCorner", lakeCorner-gpos);
                                         LiquidPhysics.Dispatch(7, (int)(LiquidEmmitters[i].LakeDimmensions.x / 8) + 1, (int)(LiquidEmmitters[i].LakeDimmensions.y / 8) + 1, 1);
                                     }
                                 }
@@ -976,7 +976,7 @@ public class NavGrid : MonoBehaviour
                                     accounter = 0;
                                 }
                             }
-                            for (int hoo = 0; hoo < to; hoo++)
+                            for (int pass = 0; pass < to; pass++)
                             {
                                 pathdistancesearched++;
                                 // Below FarthestArmies every team is expanded each pass. Past
@@ -1209,8 +1209,8 @@ public class NavGrid : MonoBehaviour
             navGpu.SetTexture(4, "NavTex", GridNav);
             navGpu.SetTexture(1, "NavDirection", GridNavDirection); }
         ring = 1;
-        navGpu.SetInt("xstart", Mathf.Max(0, x - (int)(Distance / 32)));
-        navGpu.SetInt("ystart", Mathf.Max(0, y - (int)(Distance / 32)));
+        navGpu.SetInt("xstart", Mathf.Max(0, x - Distance / 32));
+        navGpu.SetInt("ystart", Mathf.Max(0, y - Distance / 32));
         navGpu.SetInt("xstart", 0);
         navGpu.SetInt("ystart", 0);
         sw = new Stopwatch();
@@ -1231,7 +1231,7 @@ public class NavGrid : MonoBehaviour
         int loopsuntilstep = 32;
         int loopcounter = 0;
         int gridcounter = 0;
-        if (StartIteration > 0) ring = ring + (int)(Mathf.Round(StartIteration / 16)); x = Mathf.Max(0, x - (int)(StartIteration / 32)); y = Mathf.Max(0, y - (int)(StartIteration / 32));
+        if (StartIteration > 0) ring = ring + (int)(Mathf.Round(StartIteration / 16)); x = Mathf.Max(0, x - StartIteration / 32); y = Mathf.Max(0, y - StartIteration / 32);
         for (int i = 0; i < EndIteration; i++)
         {
             ringcount++;
@@ -1372,7 +1372,7 @@ public class NavGrid : MonoBehaviour
                 }
                 GridCpuSection[i].x = offsetter.x;
                 GridCpuSection[i].z = offsetter.y;
-                GridCpuSection[i].y = (float)GhReturn[gp];
+                GridCpuSection[i].y = GhReturn[gp];
                 gp++;
               
                     xind++;

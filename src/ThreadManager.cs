@@ -649,11 +649,9 @@ public class ThreadManager : MonoBehaviour
         // Two music sources are created so songs can crossfade in Update.
         if (MusicPlaylist.Length!=0)
         {
-            GameObject m1 = new GameObject("music player");
-            musicSource1 = m1.AddComponent<AudioSource>();
+            musicSource1 = new GameObject("music player").AddComponent<AudioSource>();
 
-            GameObject m2 = new GameObject("music player");
-            musicSource2 = m2.AddComponent<AudioSource>();
+            musicSource2 = new GameObject("music player").AddComponent<AudioSource>();
 
 
             MusicSource = musicSource1;
@@ -848,18 +846,18 @@ public class ThreadManager : MonoBehaviour
             Teams = new List<Team>();
         }
 
-        int f = -1;
+        int teamIndex = -1;
         for (int i = 0; i < Teams.Count; i++)
         {
             if (Teams[i].TeamNumber == army.Team)
             {
-                f = i;
+                teamIndex = i;
             }
         }
 
-        if (f >= 0)
+        if (teamIndex >= 0)
         {
-            Teams[f].Armies.Add(army);
+            Teams[teamIndex].Armies.Add(army);
         }
         else
         {
@@ -1454,7 +1452,7 @@ public class ThreadManager : MonoBehaviour
             
             float dist = 0;
             SoundsPlaying = 0;
-            float k = Time.deltaTime;
+            float frameDelta = Time.deltaTime;
             Vector3 v = new Vector3();
             for (int i = 0; i < Sources.Count; i++)
             {
@@ -1486,8 +1484,8 @@ public class ThreadManager : MonoBehaviour
                             // The GPU's y is used as world z.
                             if (LocalAis[SourceIds[i]].CurrentMove.magnitude > 0.1)
                             {
-                                v.x = (LocalAis[SourceIds[i]].CurrentMove.x + LocalAis[SourceIds[i]].PhysicsForce.x) * k;
-                                v.z = (LocalAis[SourceIds[i]].CurrentMove.y + LocalAis[SourceIds[i]].PhysicsForce.z) * k;
+                                v.x = (LocalAis[SourceIds[i]].CurrentMove.x + LocalAis[SourceIds[i]].PhysicsForce.x) * frameDelta;
+                                v.z = (LocalAis[SourceIds[i]].CurrentMove.y + LocalAis[SourceIds[i]].PhysicsForce.z) * frameDelta;
                                
                                 Sources[i].transform.position += v;
                             }
