@@ -77,23 +77,23 @@ public class CombatController : MonoBehaviour {
 
             if (ranged)
             {
-                Vector3 attackPoint;
+                Vector3 aimDirection;
                 RaycastHit rHit;
 
                 // Aim follows the camera: the shot is pointed from the spawn point to whatever the
                 // camera ray hits within 100 units.
                 if (Physics.Raycast(camPosition, camForward, out rHit, 100, attackLayers))
                 {
-                    attackPoint = Vector3.Normalize((rHit.point) - (transform.position + Vector3.up * projSpawnHeight));
+                    aimDirection = Vector3.Normalize((rHit.point) - (transform.position + Vector3.up * projSpawnHeight));
                 }
                 else
                 {
                     // With no hit the camera direction is used as is, so the shot runs parallel to
                     // the view rather than converging.
-                    attackPoint = camForward;
+                    aimDirection = camForward;
                 }
 
-                projectile.FireProjectileCpu(transform.position + Vector3.up * projSpawnHeight, attackPoint, damage, projSpeed, accuracy, fireAmount, burstRate, myID);
+                projectile.FireProjectileCpu(transform.position + Vector3.up * projSpawnHeight, aimDirection, damage, projSpeed, accuracy, fireAmount, burstRate, myID);
             }
             else
             {

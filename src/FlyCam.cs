@@ -101,12 +101,12 @@ public class FlyCam : MonoBehaviour {
 			// Cleared so the jump happens once, not on every later Start.
 			PositionToArmy = false;
 
-			Vector3 i = transform.position;
-			i.y = 2000;
+			Vector3 pos = transform.position;
+			pos.y = 2000;
 			RaycastHit hit = new RaycastHit();
-			if (Physics.Raycast(i, Vector3.down * 10000, out hit)){
-				i.y = hit.point.y + 20;
-				transform.position = i;
+			if (Physics.Raycast(pos, Vector3.down * 10000, out hit)){
+				pos.y = hit.point.y + 20;
+				transform.position = pos;
 			}
 		}
 
@@ -141,9 +141,9 @@ public class FlyCam : MonoBehaviour {
 	public void GetRotation () {
 	   // Pitch and yaw are divided by speed because Update rebuilds eulerAngles as rotation *
 	   // speed; e.g. a 30 degree pitch with speed 3 is stored as 10.
-	   float h = Vector3.SignedAngle(Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized, transform.forward, transform.right) / speed;
-	   float v = Vector3.SignedAngle(Vector3.forward, Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized, Vector3.up) / speed;
-	   rotation = new Vector2(h,v);
+	   float pitch = Vector3.SignedAngle(Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized, transform.forward, transform.right) / speed;
+	   float yaw = Vector3.SignedAngle(Vector3.forward, Vector3.ProjectOnPlane(transform.forward, Vector3.up).normalized, Vector3.up) / speed;
+	   rotation = new Vector2(pitch,yaw);
 	}
 
 	private void EnterCinematic(){
@@ -557,7 +557,7 @@ public class FlyCam : MonoBehaviour {
 		currentTeamSelect = CurrentTeamSelect;
 
 		if (RtsControls && !NoDragSelect){
-			int navy = 4;
+			int dragThreshold = 4;
 		    float widthgui = 0;
 		    float heightgui = 0;
 		     
@@ -567,7 +567,7 @@ public class FlyCam : MonoBehaviour {
 		        // The box is drawn only after the mouse moves more than 4 pixels, so a plain click
 		        // shows nothing. The y value is flipped because GUI space runs from the top of the
 		        // screen.
-		        if (Mathf.Abs(widthgui) > navy || Mathf.Abs(heightgui) > navy) {
+		        if (Mathf.Abs(widthgui) > dragThreshold || Mathf.Abs(heightgui) > dragThreshold) {
 		            GUI.Box(new Rect(mousestart.x, -mousestart.y+Screen.height, widthgui, heightgui),"");
 		        }
 		    }
@@ -597,7 +597,7 @@ public class FlyCam : MonoBehaviour {
 				}
 
 				hit = new RaycastHit();
-				if (Physics.Raycast(Camera.main.ScreenPointToRay((Vector3)Input.mousePosition), out hit, Mathf.Infinity)) {
+				if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out hit, Mathf.Infinity)) {
 					SelectCenter = starthit ? (SelectCenter + hit.point) * 0.5f : hit.point;
 				}
 			}	

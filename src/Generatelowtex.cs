@@ -44,10 +44,10 @@ public class GenerateLowTex : MonoBehaviour
 
                 Color[] pix = nrmtesst.GetPixels();
                 Debug.Log(pix[10]);
-                int tre = nrmtesst.height;
-                int trew = nrmtesst.width;
+                int height = nrmtesst.height;
+                int width = nrmtesst.width;
                 // The rebuilt texture takes the old pixels, but nothing here calls Apply on it.
-                nrmtesst = new Texture2D(trew, tre);
+                nrmtesst = new Texture2D(width, height);
                 nrmtesst.SetPixels(pix);
             }
             
@@ -184,11 +184,11 @@ public class GenerateLowTex : MonoBehaviour
 
 
                 Matrix4x4 wt = transform.localToWorldMatrix;
-                Mesh GetmyMesh = new Mesh();
+                Mesh bakedMesh = new Mesh();
                 // BakeMesh gives the posed vertices; the UV projection below reads these and not
                 // the rest-pose mesh.
-                rend.BakeMesh(GetmyMesh);
-                Vector3[] vert = GetmyMesh.vertices;
+                rend.BakeMesh(bakedMesh);
+                Vector3[] vert = bakedMesh.vertices;
                 Vector3 forwards = cam.transform.forward;
                 Vector3 fw = cam.transform.up;
                 Vector3 rg = cam.transform.right;
@@ -199,11 +199,11 @@ public class GenerateLowTex : MonoBehaviour
 
                 #region MEshStuff
                 // This maps world x and y into the capture frame. Example: orthographic size 1
-                // gives distpers 2, and a vertex at the top-left corner (x = yet, y = otherpos)
+                // gives distpers 2, and a vertex at the top-left corner (x = leftX, y = topY)
                 // gets UV (0, 1).
                 float distpers = cam.orthographicSize * 2;
-                float otherpos = fwpos.y + distpers * 0.5f;
-                float yet = fwpos.x + distpers * 0.5f;
+                float topY = fwpos.y + distpers * 0.5f;
+                float leftX = fwpos.x + distpers * 0.5f;
                 if (!BillboardOnly)
                 {
                     Vector3[] normals = rend.sharedMesh.normals;
@@ -239,8 +239,8 @@ public class GenerateLowTex : MonoBehaviour
                         // This indexes the baked vertices by UV index, so both arrays must be the
                         // same length.
                         Vector3 vert2 = transform.TransformPoint(vert[i]);
-                        uvss[i].y = 1 - (otherpos - vert2.y) / distpers;
-                        uvss[i].x = ((yet - vert2.x) / distpers) * 0.25f;
+                        uvss[i].y = 1 - (topY - vert2.y) / distpers;
+                        uvss[i].x = ((leftX - vert2.x) / distpers) * 0.25f;
                     }
                     // Working on a copy keeps the shared asset unchanged. Fattened vertices are
                     // used only when LowPolyFatness is above zero.
@@ -262,8 +262,8 @@ public class GenerateLowTex : MonoBehaviour
                         for (int i = 0; i < uvss.Length; i++)
                         {
                             Vector3 vert2 = CreatePlanUvs[ix].transform.TransformPoint(vert[i]);
-                            uvss[i].y = 1 - (otherpos - vert2.y) / distpers;
-                            uvss[i].x = ((yet - vert2.x) / distpers) * 0.25f;
+                            uvss[i].y = 1 - (topY - vert2.y) / distpers;
+                            uvss[i].x = ((leftX - vert2.x) / distpers) * 0.25f;
                         }
                         mesh2.uv = uvss;
                         CreatePlanUvs[ix].sharedMesh = mesh2;

@@ -85,13 +85,13 @@ public class VertexEdit : MonoBehaviour
                     if (newVerts.Count <= 0)
                     {
                         newVerts.Add(transform.TransformPoint(genmesh.vertices[i]));
-                        GameObject Sphere = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                        Sphere.transform.localScale = new Vector3(VertSize, VertSize, VertSize);
-                        Sphere.transform.position = transform.TransformPoint(genmesh.vertices[i]);
-                        Sphere.transform.parent = this.transform;
+                        GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                        cube.transform.localScale = new Vector3(VertSize, VertSize, VertSize);
+                        cube.transform.position = transform.TransformPoint(genmesh.vertices[i]);
+                        cube.transform.parent = this.transform;
 
                         EditVert editv = new EditVert();
-                        editv.CubeSelect = Sphere.transform;
+                        editv.CubeSelect = cube.transform;
                         editv.cubeids = new List<int>();
                         editv.cubeids.Add(i);
                         VertsEdit.Add(editv);
@@ -114,13 +114,13 @@ public class VertexEdit : MonoBehaviour
                         if (!contains)
                         {
                             newVerts.Add(transform.TransformPoint(genmesh.vertices[i]));
-                            GameObject Sphere = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                            Sphere.transform.localScale = new Vector3(VertSize, VertSize, VertSize);
-                            Sphere.transform.position = transform.TransformPoint(genmesh.vertices[i]);
-                            Sphere.transform.parent = this.transform;
+                            GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                            cube.transform.localScale = new Vector3(VertSize, VertSize, VertSize);
+                            cube.transform.position = transform.TransformPoint(genmesh.vertices[i]);
+                            cube.transform.parent = this.transform;
 
                             EditVert editv = new EditVert();
-                            editv.CubeSelect = Sphere.transform;
+                            editv.CubeSelect = cube.transform;
                             editv.cubeids = new List<int>();
                             editv.cubeids.Add(i);
                             VertsEdit.Add(editv);

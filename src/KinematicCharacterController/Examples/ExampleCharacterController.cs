@@ -392,8 +392,8 @@ namespace KinematicCharacterController.Examples
                 // * deltaTime * 60 degrees, and never past the remaining angle. With 3 and a frame
                 // of 1/60 s that is 3 degrees a frame. The sign of the cross product along
                 // vehicleUp picks clockwise or counter-clockwise.
-                Quaternion test = Quaternion.Euler(vehicleUp * (Mathf.Min((turretTurnSpeed * deltaTime) * 60, Vector3.Angle(turretForward, tmpFlatLookDir)) * Mathf.Sign(Vector3.Dot(vehicleUp, (Vector3.Cross(turretForward, tmpFlatLookDir))))));
-                turretForward = test * turretForward;
+                Quaternion tmpTurretTurn = Quaternion.Euler(vehicleUp * (Mathf.Min((turretTurnSpeed * deltaTime) * 60, Vector3.Angle(turretForward, tmpFlatLookDir)) * Mathf.Sign(Vector3.Dot(vehicleUp, (Vector3.Cross(turretForward, tmpFlatLookDir))))));
+                turretForward = tmpTurretTurn * turretForward;
                 turret.rotation = Quaternion.LookRotation(turretForward, vehicleUp) * turretRotation;
             }
             // Publishes the final heading to the AI compute data every rotation update.
@@ -407,8 +407,7 @@ namespace KinematicCharacterController.Examples
         /// </summary>
         public override void UpdateVelocity(ref Vector3 currentVelocity, float deltaTime)
         {
-            CharacterState tmpCurrentState = CurrentCharacterState;
-            switch (tmpCurrentState)
+            switch (CurrentCharacterState)
             {
                 case CharacterState.Default:
                     {
@@ -688,8 +687,7 @@ namespace KinematicCharacterController.Examples
         /// </summary>
         public override void AfterCharacterUpdate(float deltaTime)
         {
-            CharacterState tmpCurrentState = CurrentCharacterState;
-            switch (tmpCurrentState)
+            switch (CurrentCharacterState)
             {
                 case CharacterState.Default:
                     {
@@ -782,8 +780,7 @@ namespace KinematicCharacterController.Examples
 
         public void AddVelocity(Vector3 velocity)
         {
-            CharacterState tmpCurrentState = CurrentCharacterState;
-            switch (tmpCurrentState)
+            switch (CurrentCharacterState)
             {
                 case CharacterState.Default:
                     {
