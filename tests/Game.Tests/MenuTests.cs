@@ -39,7 +39,7 @@ namespace Game.Tests
             return Inspector.FindObject(path).activeInHierarchy;
         }
 
-        // The statics these jobs set outlive a scene; the next test starts as a new process would.
+        // The statics the menu sets outlive a scene; the next test starts as a new process would.
         public override void Dispose()
         {
             Assert.Empty(EngineHost.Exceptions);
