@@ -1907,9 +1907,9 @@ public class Army : MonoBehaviour
     }
 
     /// <summary>
-    /// GPu Readback ASync
+    /// Requests an asynchronous GPU readback of KillCounts.
     /// </summary>
-    public static void GetStuff()
+    public static void RequestKillCounts()
     {
         if (KillCounts!=null)
         {

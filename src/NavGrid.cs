@@ -1078,7 +1078,7 @@ public class NavGrid : MonoBehaviour
                                     // One-time burst of 100 path passes on the first baked frame,
                                     // so the distance field has a starting shape.
                                     for (int i = 0; i < 100; i++)
-                                        NavGpu.Dispatch(1, wid / 16, wid / 16, Mathf.CeilToInt(ThreadManager.Teams.Count));
+                                        NavGpu.Dispatch(1, wid / 16, wid / 16, ThreadManager.Teams.Count);
                                 }
 
                             }

@@ -1593,11 +1593,11 @@ public class ThreadManager : MonoBehaviour
        
 
         Army.SetAll();
-        // For the first 16 frames only the counter advances. Army.GetStuff starts after that.
+        // For the first 16 frames only the counter advances. Army.RequestKillCounts starts after that.
         if (cnter > 15)
   
         {
-            Army.GetStuff();
+            Army.RequestKillCounts();
         }
         else
         {
