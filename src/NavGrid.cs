@@ -369,27 +369,7 @@ public class NavGrid : MonoBehaviour
 
         if (LiquidVolumes)
         {
-            if (LiquidVolumeTex != null) { LiquidVolumeTex.Release(); }
-            LiquidVolumeTex = new RenderTexture(Size, Size, 0, RenderTextureFormat.RInt);
-            LiquidVolumeTex.enableRandomWrite = true;
-            LiquidVolumeTex.useMipMap = false;
-            LiquidVolumeTex.Create();
-            if (LiquidVolumeFloat != null) { LiquidVolumeFloat.Release(); }
-            LiquidVolumeFloat = new RenderTexture(Size, Size, 0, RenderTextureFormat.RHalf);
-            LiquidVolumeFloat.enableRandomWrite = true; LiquidVolumeFloat.useMipMap = true; LiquidVolumeFloat.autoGenerateMips = false; LiquidVolumeFloat.Create();
-            if (LiquidVolumeCurrent != null) { LiquidVolumeCurrent.Release(); }
-
-            LiquidVolumeCurrent = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
-            LiquidVolumeCurrent.enableRandomWrite = true;
-            LiquidVolumeCurrent.useMipMap = false;
-            LiquidVolumeCurrent.Create();
-            if (LiquidColor != null) { LiquidColor.Release(); }
-
-            LiquidColor = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
-            LiquidColor.enableRandomWrite = true;
-            LiquidColor.useMipMap = false;
-            LiquidColor.Create();
-            Shader.SetGlobalTexture("liquidcolor", LiquidColor);
+            CreateLiquidVolumes();
         }
         bloodSplatread = new RenderTexture(Size, Size, 0, RenderTextureFormat.RG16);
         bloodSplatread.enableRandomWrite = true; bloodSplatread.autoGenerateMips = false; bloodSplatread.useMipMap = true; bloodSplatread.Create();
@@ -529,6 +509,33 @@ public class NavGrid : MonoBehaviour
         center.z += (Size * .5f - 1) * GridWidth;
         Gizmos.DrawWireCube(center, new Vector3(GridWidth * g, .001f, GridWidth * g));
     }
+    /// <summary>
+    /// Makes the liquid volume textures, releasing any earlier ones, and publishes the colour.
+    /// </summary>
+    void CreateLiquidVolumes()
+    {
+        if (LiquidVolumeTex != null) { LiquidVolumeTex.Release(); }
+        LiquidVolumeTex = new RenderTexture(Size, Size, 0, RenderTextureFormat.RInt);
+        LiquidVolumeTex.enableRandomWrite = true;
+        LiquidVolumeTex.useMipMap = false;
+        LiquidVolumeTex.Create();
+        if (LiquidVolumeFloat != null) { LiquidVolumeFloat.Release(); }
+        LiquidVolumeFloat = new RenderTexture(Size, Size, 0, RenderTextureFormat.RHalf);
+        LiquidVolumeFloat.enableRandomWrite = true; LiquidVolumeFloat.useMipMap = true; LiquidVolumeFloat.autoGenerateMips = false; LiquidVolumeFloat.Create();
+        if (LiquidVolumeCurrent != null) { LiquidVolumeCurrent.Release(); }
+
+        LiquidVolumeCurrent = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
+        LiquidVolumeCurrent.enableRandomWrite = true;
+        LiquidVolumeCurrent.useMipMap = false;
+        LiquidVolumeCurrent.Create();
+        if (LiquidColor != null) { LiquidColor.Release(); }
+
+        LiquidColor = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
+        LiquidColor.enableRandomWrite = true;
+        LiquidColor.useMipMap = false;
+        LiquidColor.Create();
+        Shader.SetGlobalTexture("liquidcolor", LiquidColor);
+    }
     public static int GetGrid(Vector3 pos)
     {
         // Maps a world position to a flat cell index: the x cell times the grid side plus the z
@@ -643,21 +650,7 @@ public class NavGrid : MonoBehaviour
         if (LiquidVolumes && LiquidVolumeTex == null)
         {
             Debug.Log("CREATING LIQUID VOLUMES");
-            LiquidVolumeTex = new RenderTexture(Size, Size, 0, RenderTextureFormat.RInt);
-            LiquidVolumeTex.enableRandomWrite = true;
-            LiquidVolumeTex.useMipMap = false;
-            LiquidVolumeTex.Create();
-            LiquidVolumeFloat = new RenderTexture(Size, Size, 0, RenderTextureFormat.RHalf);
-            LiquidVolumeFloat.enableRandomWrite = true; LiquidVolumeFloat.useMipMap = true; LiquidVolumeFloat.autoGenerateMips = false; LiquidVolumeFloat.Create();
-            LiquidVolumeCurrent = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
-            LiquidVolumeCurrent.enableRandomWrite = true;
-            LiquidVolumeCurrent.useMipMap = false;
-            LiquidVolumeCurrent.Create();
-            LiquidColor = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
-            LiquidColor.enableRandomWrite = true;
-            LiquidColor.useMipMap = false;
-            LiquidColor.Create();
-            Shader.SetGlobalTexture("liquidcolor", LiquidColor);
+            CreateLiquidVolumes();
         }
         // The order buffer is rebound every frame on both AI kernels and kernel 1, keeping the
         // bindings current.
